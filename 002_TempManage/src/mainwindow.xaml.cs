@@ -1775,8 +1775,8 @@ namespace TempManage
         }
 
         /// <summary>
-        /// A reading counts as an alarm when it is outside the report's low/high limits. Values of
-        /// -1000 are skipped.
+        /// A reading counts as an alarm when it is outside the report's low/high limits. Readings
+        /// and high limits of -1000 are skipped.
         /// </summary>
         public bool IsAlarm(Report report, TerminalData data)
         {
@@ -1785,12 +1785,12 @@ namespace TempManage
             {
                 if (data.Temperature != -1000)
                 {
-                    if (data.Temperature > report.HT) return true;
+                    if (report.HT != -1000 && data.Temperature > report.HT) return true;
                     if (data.Temperature < report.LT) return true;
                 }
                 if (data.Humidity != -1000)
                 {
-                    if (data.Humidity > report.HH) return true;
+                    if (report.HH != -1000 && data.Humidity > report.HH) return true;
                     if (data.Humidity < report.LH) return true;
                 }
             }
@@ -1829,7 +1829,7 @@ namespace TempManage
                     DeviceID = a.DeviceID + "-" + a.SerialID,
                     DataCount = a.DataCount,
                     TMax = a.GetStringTemperature(a.T_Max) + "\n" + (a.H_Max != -1000 ? a.H_Max.ToString() + "%" : "--%"),
-                    TMin = a.GetStringTemperature(a.T_Min) + "\n" + (a.H_Max != -1000 ? a.H_Min.ToString() + "%" : "--%"),
+                    TMin = a.GetStringTemperature(a.T_Min) + "\n" + (a.H_Min != -1000 ? a.H_Min.ToString() + "%" : "--%"),
                     BeginTime = _AppServer.GetDateTime(a.BeginTime),
                     EndTime = _AppServer.GetDateTime(a.EndTime),
                     Status = a.Status == 1 ? Properties.Resources.l_087 : Properties.Resources.l_179,

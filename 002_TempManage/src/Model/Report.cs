@@ -356,11 +356,11 @@ namespace TempManage.Model
             //判断报警
             foreach (var item in Datas)
             {
-                // Comparisons are strict, so a reading equal to a limit does not alarm. Alarm and
-                // Status are only ever set to 1, never cleared back to 0.
+                // Comparisons are strict, so a reading equal to a limit does not alarm. A high limit
+                // of -1000 is off. Alarm and Status are only ever set to 1, never cleared back to 0.
                 if (item.Temperature != -1000)
                 {
-                    if (item.Temperature > HT)
+                    if (HT != -1000 && item.Temperature > HT)
                     {
                         item.Alarm = 1;
                         Status = 1;
@@ -373,7 +373,7 @@ namespace TempManage.Model
                 }
                 if (item.Humidity != -1000)
                 {
-                    if (item.Humidity > HH)
+                    if (HH != -1000 && item.Humidity > HH)
                     {
                         item.Alarm = 1;
                         Status = 1;
