@@ -55,9 +55,9 @@ namespace TempManage.Utils
                     mailc.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpauthenticate", "1"); //发送身份验证方式为基本身份验证
                     mailc.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusername", fromEmail);//Stmp服务器身份验证的登录名(邮件地址)
                     mailc.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendpassword", fromPassword);//Stmp服务器身份验证的密码                 
-                    // A port of 0 means the caller gave none. SSL falls back to 465 here, and the
-                    // plain path falls back to 25.
-                    if (port == 0) port = 465;
+                    // A port of -1 means the caller gave none, as in Setting. SSL falls back to 465
+                    // here, and the plain path falls back to 25.
+                    if (port == -1) port = 465;
                     mailc.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpserverport", port);//Stmp服务器的端口
                     mailc.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpusessl", true);
                     // SmtpServer is a static setting, so it is assigned again before every send on
@@ -81,11 +81,10 @@ namespace TempManage.Utils
                     client.Host = smtp;
                     client.EnableSsl = false;
                     // This assignment changes the parameter, so after the first pass port is no
-                    // longer 0 for later recipients. Both default ports are fixed values, so this
+                    // longer -1 for later recipients. Both default ports are fixed values, so this
                     // makes no difference.
-                    if (port==0)port=25;
+                    if (port==-1)port=25;
                     client.Port = port;
-                    client.UseDefaultCredentials = true;
                     client.Credentials = new System.Net.NetworkCredential(fromEmail,fromPassword);
 
                     //指定电子邮件发送方式
