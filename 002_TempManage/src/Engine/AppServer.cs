@@ -45,14 +45,14 @@ namespace TempManage.Engine
         /// <summary>
         /// 最新一份收到的报告
         /// </summary>
-        public Report _Report { private set; get; }
+        public Model.Report _Report { private set; get; }
 
         public event Action OnConnected;
         public event Action OnDisconnected;
         public event Action<Device> OnDeviceInfo;
         public event Action<DeviceConfig> OnGetDeviceConfig;
         public event Action<bool> OnSetDeviceConfig;
-        public event Action<Report> OnGetReport;
+        public event Action<Model.Report> OnGetReport;
 
         public AppServer()
         {
@@ -338,14 +338,14 @@ namespace TempManage.Engine
                 {
                     Thread.Sleep(1000);
 
-                    Report data = null;
+                    Model.Report data = null;
                     if (IsConnected)
                         data = _DeviceService.GetReport();
 
                     #region 保存数据
                     if (data != null)
                     {
-                        Report item = DataService.GetLastReport(data.DeviceID);
+                        Model.Report item = DataService.GetLastReport(data.DeviceID);
                         // A report is stored only when it is the first one for this logger or
                         // starts later than the last stored one; otherwise the download repeats
                         // the stored recording, and it takes that row's SerialID instead of
@@ -395,11 +395,11 @@ namespace TempManage.Engine
         #endregion
 
         #region CRUD Handle =========================================
-        public Report GetReport(int id)
+        public Model.Report GetReport(int id)
         {
             return DataService.GetReport(id);
         }
-        public List<Report> GetReports(int pageIndex, int pageSize, long beginTime, long endTime, string tsql_where, out int totalCount)
+        public List<Model.Report> GetReports(int pageIndex, int pageSize, long beginTime, long endTime, string tsql_where, out int totalCount)
         {
             // An out parameter must be assigned on every path; DataService overwrites this value.
             totalCount = 0;

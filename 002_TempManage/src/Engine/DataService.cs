@@ -14,11 +14,11 @@ namespace TempManage.Engine
     {
         public static readonly string DatabaseName = "TM";
 
-        private Report _Report = null;
+        private Model.Report _Report = null;
 
         public string TableName { get; private set; }
 
-        public DataService(Report report)
+        public DataService(Model.Report report)
         {
             _Report = report;
 
@@ -294,7 +294,7 @@ namespace TempManage.Engine
         /// Returns the newest non-deleted session of a device by CreateTime, or null when there is
         /// none or on error. Its Datas list is not loaded here.
         /// </summary>
-        public static Report GetLastReport(string deviceId)
+        public static Model.Report GetLastReport(string deviceId)
         {
             try
             {
@@ -311,7 +311,7 @@ namespace TempManage.Engine
                     {
                         DataRow dr = dt.Rows[0];
 
-                        Report report = new Report();
+                        Model.Report report = new Model.Report();
 
                         report.ID = TypeConvert.GetInt(dr["ID"]);
                         report.DeviceID = TypeConvert.GetString(dr["DeviceID"]);
@@ -366,13 +366,13 @@ namespace TempManage.Engine
         /// Loads one non-deleted session by ID together with all its readings. On any exception it
         /// returns null.
         /// </summary>
-        public static Report GetReport(int id)
+        public static Model.Report GetReport(int id)
         {
             try
             {
                 // When no row matches, the fields keep their defaults, and the readings are then
                 // looked up under a name built from those defaults.
-                Report report = new Report();
+                Model.Report report = new Model.Report();
 
                 string tableName = "Report";
                 string tsql = "select * from [" + tableName + "] where id = " + id.ToString() + " and IsDelete = 0";
@@ -469,13 +469,13 @@ namespace TempManage.Engine
         /// page 3 with pageSize 20 skips 40 rows. totalCount is the number of matches before
         /// paging. The result is null on error, and totalCount is then 0.
         /// </summary>
-        public static List<Report> GetReports(Int32 pageIndex, Int32 pageSize, Int64 beginTime, Int64 endTime, string tsql_where, out int totalCount)
+        public static List<Model.Report> GetReports(Int32 pageIndex, Int32 pageSize, Int64 beginTime, Int64 endTime, string tsql_where, out int totalCount)
         {
             totalCount = 0;
 
             try
             {
-                List<Report> list = new List<Report>();
+                List<Model.Report> list = new List<Model.Report>();
 
                 string tableName = "Report";
                 int skip = (pageIndex - 1) * pageSize;
@@ -505,7 +505,7 @@ namespace TempManage.Engine
                     {
                         foreach (DataRow dr in ds.Tables[0].Rows)
                         {
-                            Report report = new Report();
+                            Model.Report report = new Model.Report();
 
                             report.ID = TypeConvert.GetInt(dr["ID"]);
                             report.DeviceID = TypeConvert.GetString(dr["DeviceID"]);

@@ -1420,7 +1420,7 @@ namespace TempManage.Engine
         /// 记录数据
         /// </summary>
         /// <returns></returns>
-        public Report GetReport()
+        public Model.Report GetReport()
         {
             if (_Device == null || _Device.DType == DeviceType.Unknown)
                 return null;
@@ -1438,7 +1438,7 @@ namespace TempManage.Engine
             DATA_Address_Offset = null;
             try
             {
-                Report report = new Report(_DeviceConfig);
+                Model.Report report = new Model.Report(_DeviceConfig);
                 byte[] bytes = null;
                 // Only U03 with firmware 319 or later, U04 and U08 read from this address. For an
                 // older U03, bytes stays null and the check below returns null.
@@ -1870,7 +1870,7 @@ namespace TempManage.Engine
         /// </summary>
         /// <returns></returns>
         #region
-        public Report GetReportTest()
+        public Model.Report GetReportTest()
         {
             _DeviceConfig = null;
             DATA_Count = 0;
@@ -1881,7 +1881,7 @@ namespace TempManage.Engine
             DATA_Address_Offset = null;
             try
             {
-                Report report = new Report(_DeviceConfig);
+                Model.Report report = new Model.Report(_DeviceConfig);
 
                 byte[] bytes = null;
                 // A fixed captured record block stands in for the device read, so the parsing can
