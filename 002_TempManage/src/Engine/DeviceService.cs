@@ -197,6 +197,7 @@ namespace TempManage.Engine
             {
                 if (((IntPtr)hSCSI).ToInt32() > 0)
                     CloseHandle(hSCSI);
+                hSCSI = new IntPtr(0);
                 LogHelper.WriteLog(LogFile.Debug, this.GetType().ToString() + " TM_RemoveDevice ");
             }
             catch (Exception excep)

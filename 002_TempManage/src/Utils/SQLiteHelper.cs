@@ -17,12 +17,12 @@ namespace TempManage.Utils
         {
             get
             {
-                // An empty value means unset, and it resolves to BELROVEL\DB under the user's
-                // roaming application data folder. The value must end with a backslash, because
-                // file names are appended to it directly.
+                // An empty value means unset, and it resolves to DB under the current directory,
+                // the folder App creates and backup and restore copy. The value must end with a
+                // backslash, because file names are appended to it directly.
                 if (filePath == string.Empty)
                 {
-                    filePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\BELROVEL\\DB\\";
+                    filePath = Directory.GetCurrentDirectory() + "\\DB\\";
                 }
                 return filePath;
             }
