@@ -1,12 +1,13 @@
 #!/usr/bin/env bash
 # Builds everything, then runs all tests under Mono and Xvfb; closes with "N passed, N failed".
+# -noshadow: Mono finds the native libraries that dllmap puts next to the assemblies (libscsi.so, e_sqlite3) only if these are not shadow-copied.
 set -uo pipefail
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
 dotnet build All.sln -c Release -v q -nologo || exit 1
 runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 out=$(mktemp)
-xvfb-run -a mono "$runner" tests/bin/Release/net48/Tests.dll -parallel none 2>&1 | tee "$out"
+xvfb-run -a mono "$runner" tests/bin/Release/net48/Tests.dll -parallel none -noshadow 2>&1 | tee "$out"
 rc=${PIPESTATUS[0]}
 line=$(grep -E '^ *=== TEST EXECUTION SUMMARY ===' -A 20 "$out" | grep -Eo 'Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+' | tail -1)
 total=$(sed -E 's/Total: ([0-9]+).*/\1/' <<<"$line"); errors=$(sed -E 's/.*Errors: ([0-9]+).*/\1/' <<<"$line")
