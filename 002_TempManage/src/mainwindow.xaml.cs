@@ -287,7 +287,7 @@ namespace TempManage
                 // 5.5 becomes "5.5", splits into "5" and "5", the fraction pads to "50", and 50 *
                 // 0.6 gives 30 minutes. For -3.5 the hours part is -3 and the minutes stay +30;
                 // the minute sign is aligned to the hour sign later, in the selection handlers.
-                string[] timeZones = System.TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalHours.ToString().TrimEnd('0').TrimEnd('.').Split('.');
+                string[] timeZones = System.TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalHours.ToString().Split('.');
                 if (timeZones.Length > 1)
                 {
                     _TimeZone = Convert.ToInt32(timeZones[0]);
@@ -299,9 +299,9 @@ namespace TempManage
                 {
                     _TimeZone = Convert.ToInt32(timeZones[0]);
                 }
-                // Items in the time-zone list carry an explicit "+" for positive offsets, so the
-                // selected value must be built the same way to match.
-                cbbTimeZone.SelectedValue = _TimeZone > 0 ? "+" + _TimeZone : _TimeZone.ToString();
+                // Items in the time-zone list carry an explicit "+" for positive offsets and read
+                // "UTC" for zero, so the selected value must be built the same way to match.
+                cbbTimeZone.SelectedValue = _TimeZone > 0 ? "+" + _TimeZone : _TimeZone < 0 ? _TimeZone.ToString() : "UTC";
                 cbbTimeZoneMinute.SelectedValue = _TimeZone_Min.ToString().PadLeft(2, '0');
             }
             catch (Exception)
