@@ -2616,6 +2616,9 @@ namespace TempManage
                     string sourceFileName = System.IO.Directory.GetCurrentDirectory() + "\\DB\\TM.db";
                     if (!Directory.Exists(System.IO.Directory.GetCurrentDirectory() + "\\DB"))
                         Directory.CreateDirectory(System.IO.Directory.GetCurrentDirectory() + "\\DB");
+                    // Pooled connections keep the current file open; they are closed so that it
+                    // can be replaced and the next query opens the restored one.
+                    System.Data.SQLite.SQLiteConnection.ClearAllPools();
                     if (System.IO.File.Exists(sourceFileName))
                     {
                         // The current database is kept as a copy with a time-stamp suffix before
