@@ -458,12 +458,12 @@ namespace meltaLixCustom01 {
             }
         }
         /// <summary>
-        /// Maps a delay onto the wrapping T7counter: with T7counter 95, T7counterMAX 100 and
+        /// Maps a delay onto the wrapping T1counter: with T1counter 95, T1counterMAX 100 and
         /// LmtInterval 10 the limit is (95 + 10) % 100 = 5, so callers must treat a limit below the
         /// current count as wrapped, not as already past.
         /// </summary>
         private int CalcResLimit(int LmtInterval) {
-            return (T7counter + LmtInterval) % T7counterMAX;
+            return (T1counter + LmtInterval) % T1counterMAX;
         }
         private void send(string sendmsg) {
             LogWrite("send(entry):" + sendmsg + " sendFromBufstr=" + sendFromBufstr);
@@ -623,6 +623,7 @@ namespace meltaLixCustom01 {
                 ReSendLimit = 3;
                 LogWrite("Resend 再送信カウントオーバー " + sentstr);
                 Message(sentstr+"再送信カウントオーバー \n チェックし、必要なら再度送信操作してください");
+                return;
             }
             ReSendCnt++;
             ResL1stOK = false;
@@ -727,7 +728,7 @@ namespace meltaLixCustom01 {
                             }
                         }
                         else {
-                            int wlpmax = recvLINEbufMargin - recvdatarr.Length; //最後以外
+                            int wlpmax = recvLINEbufMargin + recvdatarr.Length - 2; //最後以外
                             LogWrite("put... (4) wlpmax=" + wlpmax.ToString());
                             int wlp = 0;
                             while (wlp < wlpmax) { //空き容量より送れる分までをput

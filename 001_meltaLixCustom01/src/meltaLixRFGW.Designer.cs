@@ -410,6 +410,7 @@ namespace meltaLixCustom01
             this.label23.Text = "";
             this.simple_or_enhanced＿button.Bounds = new Rectangle(300, 40, 60, 40);
             this.simple_or_enhanced＿button.Text = " 詳細  設定";
+            this.simple_or_enhanced＿button.Click += new System.EventHandler(this.simple_or_enhanced＿button_Click);
             this.Back2Menu_button.Bounds = new Rectangle(300, 85, 60, 40);
             this.Back2Menu_button.Text = "メニューへ戻る";
             this.Ready_label.AutoSize = true;
@@ -519,6 +520,13 @@ namespace meltaLixCustom01
             this.timer6.Interval = 100;
             this.timer7.Interval = 1000;
             this.timer7.Tick += new System.EventHandler(this.timer7_Tick);
+            this.timer1.Tick += new System.EventHandler(this.timer1_Tick);
+            this.timer2.Tick += new System.EventHandler(this.timer2_Tick);
+            this.timer3.Tick += new System.EventHandler(this.timer3_Tick);
+            this.timer4.Tick += new System.EventHandler(this.timer4_Tick);
+            this.timer5.Tick += new System.EventHandler(this.timer5_Tick);
+            this.timer6.Tick += new System.EventHandler(this.timer6_Tick);
+            this.serialPort1.DataReceived += new SerialDataReceivedEventHandler(this.serialPort1_DataReceived);
             this.openFileDialog.FileName = "";
             this.ClientSize = new Size(394, 301);
             this.Controls.AddRange(new Control[] {

@@ -98,17 +98,5 @@ namespace meltaLixCustom01
         public void LogTrace(string msg) { LogLine("TRACE ", msg); }
 
         public void WatchInOut(string msg) { LogLine("InOut ", msg); }
-
-        // issue 3 fills these
-        private void LogTemp(string msg) { }
-        private void Message(string msg) { }
-        private void ToOpenQ() { }
-        private void showGuide1Message1() { }
-        private void CloseIsHide() { }
-        private void DispTTLBnx(string dispstr, int dispinterval) { }
-        private void set_read_the_IMEI(string passwd) { }
-        private void get_config_all() { }
-        private void SetResLimit(int firstCnt, int lastCnt) { }
-        private void connect_button_Click(object sender, EventArgs e) { }
     }
 }
