@@ -5,6 +5,9 @@ cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
 dotnet build All.sln -c Release -v q -nologo || exit 1
 runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+# The RF gateway tests open pty pairs as serial ports: Mono needs the modem-control ioctl stand-in.
+[ -f stubs/ptyioctl/ptyioctl.so ] || gcc -shared -fPIC -o stubs/ptyioctl/ptyioctl.so stubs/ptyioctl/ptyioctl.c -ldl || exit 1
+export LD_PRELOAD=$PWD/stubs/ptyioctl/ptyioctl.so
 out=$(mktemp)
 xvfb-run -a mono "$runner" tests/bin/Release/net48/Tests.dll -parallel none 2>&1 | tee "$out"
 rc=${PIPESTATUS[0]}
