@@ -4,7 +4,7 @@
 set -uo pipefail
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
-dotnet build All.sln -c Release -v q -nologo || exit 1
+dotnet build All.sln -c Release -v q -nologo -clp:ErrorsOnly || exit 1
 runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 # The RF gateway tests open pty pairs as serial ports: Mono needs the modem-control ioctl stand-in.
 [ -f stubs/ptyioctl/ptyioctl.so ] || gcc -shared -fPIC -o stubs/ptyioctl/ptyioctl.so stubs/ptyioctl/ptyioctl.c -ldl || exit 1
