@@ -319,6 +319,13 @@ namespace Tests.TempManage
         }
 
         [Fact]
+        public void Mkt_Of_Degrees_Is_Computed_When_The_Logger_Sends_None()
+        {
+            // 20 and 40 degrees: the 10000 K weighting puts the MKT above the mean, at 34.3.
+            Assert.Equal(34.3, Make(DeviceType.TempU03, new AlarmSetting(), null, 20, 40).MKT);
+        }
+
+        [Fact]
         public void Alarm_With_A_Delay_Needs_A_Long_Enough_Run_Or_Total()
         {
             // 60 s readings, H1 30 with a 180 s delay: two runs of two readings above it.

@@ -411,10 +411,10 @@ namespace TempManage.Model
         /// <returns></returns>
         public static double CalcMKT(List<TerminalData> list)
         {
-            // Readings are treated as tenths of a degree: (Temperature + 2731) / 10 is used as
-            // kelvin, with 10000 K as the constant. Example: every reading 250 gives
-            // exp(-10000/298.1) as the mean, then 298.1 K, then 2981 - 2731 = 250. A constant
-            // input returns itself.
+            // Readings are in degrees and are worked in tenths: (Temperature * 10 + 2731) / 10 is
+            // used as kelvin, with 10000 K as the constant. Example: every reading 25 gives
+            // exp(-10000/298.1) as the mean, then 298.1 K, then (2981 - 2731) / 10 = 25. A
+            // constant input returns itself.
             double result = -1000;
             if (list == null || list.Count == 0)
                 return result;
@@ -426,7 +426,7 @@ namespace TempManage.Model
                 double fMonitorT;
                 for (int i = 0; i < templist.Count; i++)
                 {
-                    fMonitorT = (double)(templist[i].Temperature + 2731);
+                    fMonitorT = (double)(templist[i].Temperature * 10 + 2731);
                     fMonitorT = -(10000.0 * 10 / fMonitorT);
                     fMonitorT = Math.Exp(fMonitorT);
                     t += fMonitorT;
@@ -441,8 +441,8 @@ namespace TempManage.Model
                 fMonitorT = (-10000) / fMonitorT;
                 fMonitorT *= 10;
                 fMonitorT -= 2731;
-                // Truncated toward zero to one decimal.
-                result = Math.Truncate(fMonitorT * 10) / 10;
+                // Truncated toward zero to one decimal of a degree.
+                result = Math.Truncate(fMonitorT) / 10;
 
             }
             catch (Exception)
