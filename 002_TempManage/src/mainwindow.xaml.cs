@@ -1907,7 +1907,7 @@ namespace TempManage
 
         private void btnDataSearch_Click(object sender, RoutedEventArgs e)
         {
-            ShowData();
+            PageIndex = 1; ShowData();
         }
 
         private void pagerData_FirstPage(object sender, RoutedEventArgs e)
