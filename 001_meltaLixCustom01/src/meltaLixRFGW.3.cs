@@ -96,12 +96,13 @@ namespace meltaLixCustom01 {
                             WindowState = FormWindowState.Normal;
                             ShowInTaskbar = true;
                             // thisShowStat stops Show from being called again on every tick once
-                            // the window is up.
+                            // the window is up. It is set before Show, which VisibleChanged checks.
                             if (!thisShowStat)
                             {
                                 if (!ToOpenQsw)
                                 {
                                     LogWrite("this.Show() 4652 Visible!?");
+                                    thisShowStat = true;
                                     this.Show();
                                 }
                             }
@@ -134,8 +135,7 @@ namespace meltaLixCustom01 {
                                 {
                                     WindowState = FormWindowState.Normal;
                                     ShowInTaskbar = true;
-                                    if (!thisShowStat) this.Show();
-                                    thisShowStat = true;
+                                    if (!thisShowStat) { thisShowStat = true; this.Show(); }
                                     LogWrite("this.Show(); at RFGW 4234");
                                 }
                             }

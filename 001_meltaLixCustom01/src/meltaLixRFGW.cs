@@ -262,9 +262,9 @@ namespace meltaLixCustom01
                         {
                             WindowState = FormWindowState.Normal;
                             // thisShowStat keeps Show from running more than once; later calls
-                            // only restore the window state.
-                            if (thisShowStat == false) Show();
-                            thisShowStat = true;
+                            // only restore the window state. It is set before Show, which
+                            // VisibleChanged checks.
+                            if (thisShowStat == false) { thisShowStat = true; Show(); }
                             ShowInTaskbar = true;
                             LogWrite("this.Show(); at RFGW 278");
                             Refresh();
@@ -839,12 +839,12 @@ namespace meltaLixCustom01
             // name. "USB Serial Port (COM3)" matches, and the full device name, not just "COM3",
             // is returned. COM0 is never matched.
             Regex registryKeyRegex = new Regex("(COM[1-9][0-9]?[0-9]?)");
-            ManagementClass mc = new ManagementClass("Win32_PnPEntity");
-            ManagementObjectCollection allObjs = mc.GetInstances();
-
+            using (ManagementClass mc = new ManagementClass("Win32_PnPEntity"))
+            using (ManagementObjectCollection allObjs = mc.GetInstances())
             foreach (ManagementObject obj in allObjs)
             {
-                object o = obj.GetPropertyValue("Name");
+                object o;
+                using (obj) o = obj.GetPropertyValue("Name");
                 // Devices without a Name are skipped.
                 if (o == null)
                     continue;

@@ -117,7 +117,7 @@ namespace TempManage
         /// <summary>
         /// Validates every field first and writes into _AlarmSettingList only after all checks
         /// pass, so a rejected submit leaves the entries untouched. A blank or non-numeric field
-        /// makes Convert throw; the catch below turns that into a silent false with no message.
+        /// makes Convert throw; the catch below tells the user and returns false.
         /// </summary>
         public bool GetConfig()
         {
@@ -212,17 +212,21 @@ namespace TempManage
                     }
 
                     // Writes into the list passed to the constructor, so the caller sees the
-                    // changes even if it ignores the dialog result.
+                    // changes even if it ignores the dialog result. The limits are parsed before
+                    // anything is written, so a box that does not parse leaves the list as it was.
+                    double L1 = Convert.ToDouble(txtLT.Text.ToString()), H1 = Convert.ToDouble(txtHT.Text.ToString());
+                    double L2 = _AlarmSettingList.Count > 1 ? Convert.ToDouble(txtLT2.Text.ToString()) : 0;
+                    double H2 = _AlarmSettingList.Count > 1 ? Convert.ToDouble(txtHT2.Text.ToString()) : 0;
                     if (_AlarmSettingList.Count > 0)
                     {
                         AlarmSetting asg = _AlarmSettingList[0];
                         if (ccbLT.IsChecked == true) asg.L_Enable = true; else asg.L_Enable = false;
-                        asg.L = Convert.ToDouble(txtLT.Text.ToString());
+                        asg.L = L1;
                         asg.L_AlarmType = cbbAlarmTypeLT.SelectedIndex;
                         asg.L_DelayTime = LT_DelayTime;
 
                         if (ccbHT.IsChecked == true) asg.H_Enable = true; else asg.H_Enable = false;
-                        asg.H = Convert.ToDouble(txtHT.Text.ToString());
+                        asg.H = H1;
                         asg.H_AlarmType = cbbAlarmTypeHT.SelectedIndex;
                         asg.H_DelayTime = HT_DelayTime;
                     }
@@ -232,19 +236,20 @@ namespace TempManage
                     {
                         AlarmSetting asg = _AlarmSettingList[1];
                         if (ccbLT2.IsChecked == true) asg.L_Enable = true; else asg.L_Enable = false;
-                        asg.L = Convert.ToDouble(txtLT2.Text.ToString());
+                        asg.L = L2;
                         asg.L_AlarmType = cbbAlarmTypeLT2.SelectedIndex;
                         asg.L_DelayTime = LT2_DelayTime;
 
                         if (ccbHT2.IsChecked == true) asg.H_Enable = true; else asg.H_Enable = false;
-                        asg.H = Convert.ToDouble(txtHT2.Text.ToString());
+                        asg.H = H2;
                         asg.H_AlarmType = cbbAlarmTypeHT2.SelectedIndex;
                         asg.H_DelayTime = HT2_DelayTime;
                     }
                     return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
+                MessageBox.Show(Properties.Resources.l_169, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             return false;
 
@@ -328,7 +333,8 @@ namespace TempManage
         private void ccbHT_Click(object sender, RoutedEventArgs e)
         {
             ccbLT.IsChecked = ccbHT.IsChecked;
-            if (ccbHT.IsChecked == true)
+            // The second row is offered only when the list has an entry for it.
+            if (ccbHT.IsChecked == true && _AlarmSettingList.Count > 1)
             {
                 ccbHT2.IsEnabled = true;
                 ccbLT2.IsEnabled = true;
@@ -345,7 +351,7 @@ namespace TempManage
         private void ccbLT_Click(object sender, RoutedEventArgs e)
         {
             ccbHT.IsChecked = ccbLT.IsChecked;
-            if (ccbLT.IsChecked == true)
+            if (ccbLT.IsChecked == true && _AlarmSettingList.Count > 1)
             {
                 ccbHT2.IsEnabled = true;
                 ccbLT2.IsEnabled = true;

@@ -209,8 +209,13 @@ namespace TempManage
 
                 Dispatcher.BeginInvoke((Action)delegate ()
                 {
-                    // A null configuration ends the chain, and no report is requested.
-                    if (config == null) return;
+                    // A null configuration ends the chain, and no report is requested. A manual
+                    // Read gets its button back.
+                    if (config == null)
+                    {
+                        if (IsOnlyReadConfig) { IsOnlyReadConfig = false; btnReadConfig.IsEnabled = true; }
+                        return;
+                    }
                     ShowConfig(config);
                     ShowConfigTemp();
 
@@ -973,6 +978,9 @@ namespace TempManage
                 {
                     if (txtLT.Text == "") { txtLT.Focus(); return null; }
                     if (txtHT.Text == "") { txtHT.Focus(); return null; }
+                    // The limits are checked and written in Celsius: boxes shown in Fahrenheit
+                    // are turned back first.
+                    if (TemperatureUnit == 1) rbtTemperatureUnit1_Checked(this, null);
 
                     // Requires L1 < H1 inside the model's range: TempU08 -60..160, others -30..60.
                     if (_Device.DType == DeviceType.TempU08)
@@ -2071,6 +2079,8 @@ namespace TempManage
                     Dispatcher.BeginInvoke((Action)delegate ()
                     {
                         _loading.Visibility = Visibility.Collapsed;
+                        // A failed export returns no path.
+                        if (strFilePath == null) { MessageBox.Show(Properties.Resources.l_192, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning); return; }
                         if (MessageBox.Show(string.Format(Properties.Resources.l_230, strFilePath), Properties.Resources.l_229, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                             Process.Start(strFilePath);
 
@@ -2104,6 +2114,7 @@ namespace TempManage
                     Dispatcher.BeginInvoke((Action)delegate ()
                     {
                         _loading.Visibility = Visibility.Collapsed;
+                        if (strFilePath == null) { MessageBox.Show(Properties.Resources.l_192, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning); return; }
                         if (MessageBox.Show(string.Format(Properties.Resources.l_246, strFilePath), Properties.Resources.l_229, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                             Process.Start(strFilePath);
 
@@ -2143,6 +2154,7 @@ namespace TempManage
                     Dispatcher.BeginInvoke((Action)delegate ()
                     {
                         _loading.Visibility = Visibility.Collapsed;
+                        if (strFilePath == null) { MessageBox.Show(Properties.Resources.l_192, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning); return; }
                         if (MessageBox.Show(string.Format(Properties.Resources.l_247, strFilePath), Properties.Resources.l_229, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                             Process.Start(strFilePath);
 
@@ -2259,7 +2271,10 @@ namespace TempManage
                         }
                         catch (Exception)
                         {
-
+                            _loading.Dispatcher.BeginInvoke((Action)delegate ()
+                            {
+                                MessageBox.Show(Properties.Resources.l_199, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                            });
                         }
 
                         // Runs after success, failure or an exception, so the loading overlay is

@@ -6,7 +6,7 @@ using System.Text;
 
 namespace Spire.Pdf
 {
-    public class PdfDocument
+    public class PdfDocument : IDisposable
     {
         private byte[] data;
 
@@ -22,6 +22,11 @@ namespace Spire.Pdf
         {
             if (data == null)
                 throw new InvalidOperationException("No document loaded");
+        }
+
+        public void Dispose()
+        {
+            data = null;
         }
     }
 }

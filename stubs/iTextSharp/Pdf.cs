@@ -23,7 +23,11 @@ namespace iTextSharp.text.pdf
     {
         private readonly LP.PdfCopy L;
 
-        public PdfCopy(Document document, Stream os) => L = new LP.PdfCopy(document.L, os);
+        public PdfCopy(Document document, Stream os)
+        {
+            L = new LP.PdfCopy(document.L, os);
+            document.Output = os;
+        }
 
         /// <summary>Appends every page of the reader, in order.</summary>
         public void AddDocument(PdfReader reader)

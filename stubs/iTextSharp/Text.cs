@@ -10,11 +10,18 @@ namespace iTextSharp.text
     {
         internal readonly LT.Document L = new LT.Document();
 
+        /// <summary>The stream of the writer made for this document, closed with it as iTextSharp 5 does.</summary>
+        internal Stream Output;
+
         public void Open() => L.Open();
 
         public bool NewPage() => L.NewPage();
 
-        public void Close() => L.Close();
+        public void Close()
+        {
+            L.Close();
+            Output?.Dispose();
+        }
     }
 
     public class Rectangle

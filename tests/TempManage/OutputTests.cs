@@ -3,6 +3,7 @@
 // they produced. The SMTP and HTTP servers are small local fakes on 127.0.0.1.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -11,6 +12,7 @@ using System.Net.Sockets;
 using System.Resources;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
@@ -162,6 +164,19 @@ namespace Tests.TempManage
                 Assert.Contains("(" + value + ")", text);
         }
 
+        // Null readings count as none: the summary page alone, and a CSV.
+        [Fact]
+        public void Pdf_And_Csv_Of_A_Report_Without_Readings()
+        {
+            Report report = Make(DeviceType.TempU03, High(30), null, 20);
+            report.Datas = null;
+
+            string pdf = new PdfUtil(new ReportSetting()).GeneratePDF(_App, report, null);
+
+            Assert.Single(Regex.Matches(Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(pdf)), @"/Type\s*/Page\b"));
+            Assert.NotNull(new CsvUtil(new ReportSetting()).GenerateCSV(_App, report, false));
+        }
+
         [Fact]
         public void Dat_Export_Then_Import_Restores_The_Recording()
         {
@@ -213,11 +228,11 @@ namespace Tests.TempManage
             _App.AppSetting = new AppSetting { MailName = "tm@localhost", MailPassword = "pw", MailSMTP = "127.0.0.1", MailPort = ((IPEndPoint)listener.LocalEndpoint).Port, MailSSL = false };
             Report report = Store(Make(DeviceType.TempU03, High(30), null, 20, 31, 25));
 
-            // Both boxes ticked in SendMailWindow.
+            // Both boxes ticked in SendMailWindow; the recipient typed with a closing ';'.
             string chart = new PngChartUtil(new ReportSetting()).GeneratePngChart(_App, report);
             var files = new List<string> { new PdfUtil(new ReportSetting()).GeneratePDF(_App, report, chart), new CsvUtil(new ReportSetting()).GenerateCSV(_App, report, false) };
             AppSetting s = _App.AppSetting;
-            int sent = EmailHelper.ToSendEmail("Report", "see attached", files, s.MailName, s.MailPassword, s.MailSMTP, s.MailPort, s.MailSSL, "qa@localhost", out string error);
+            int sent = EmailHelper.ToSendEmail("Report", "see attached", files, s.MailName, s.MailPassword, s.MailSMTP, s.MailPort, s.MailSSL, "qa@localhost;", out string error);
 
             Assert.True(received.Wait(30000));
             listener.Stop();
@@ -229,6 +244,8 @@ namespace Tests.TempManage
             {
                 Assert.Contains("filename=" + file.Substring(file.LastIndexOf('\\') + 1), mail);
                 Assert.Contains(Convert.ToBase64String(File.ReadAllBytes(file)), body);
+                // Released once sent.
+                using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
             }
         }
 
@@ -262,6 +279,18 @@ namespace Tests.TempManage
             Report posted = JsonConvert.DeserializeObject<Report>(received.Result.Substring(received.Result.IndexOf('{')));
             Assert.Equal(new object[] { report.DeviceID, report.SerialID, 30.0, 1 }, new object[] { posted.DeviceID, posted.SerialID, posted.HT, posted.Status });
             Assert.Equal(new[] { 20.0, 31, 25 }, posted.Datas.Select(d => d.Temperature));
+        }
+
+        [Fact]
+        public void Recording_Is_Stored_Under_A_Comma_Decimal_Culture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(new[] { 20.5, 31.25 }, Store(Make(DeviceType.TempU03, High(30), null, 20.5, 31.25)).Datas.Select(d => d.Temperature));
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         [Fact]

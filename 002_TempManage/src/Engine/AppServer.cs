@@ -128,6 +128,7 @@ namespace TempManage.Engine
         /// </summary>
         private DateTime LastIn = DateTime.Now.AddSeconds(-3);
         private bool IsFinding = false;
+        private readonly object FindLock = new object();
         private bool IsRemoveing = false;
 
         private void USBEventHandler(object sender, EventArrivedEventArgs e)
@@ -158,10 +159,14 @@ namespace TempManage.Engine
         private void IsFindDevice()
         {
             if (IsConnected) return;
-            if (IsFinding) return;
-            // Claimed before the task starts so a second USB event or timer tick arriving while a
-            // connect attempt runs returns early instead of opening the device twice.
-            IsFinding = true;
+            // Claimed under a lock before the task starts so a second USB event or timer tick,
+            // arriving at the same moment or while a connect attempt runs, returns early instead
+            // of opening the device twice.
+            lock (FindLock)
+            {
+                if (IsFinding) return;
+                IsFinding = true;
+            }
 
             new Task(() =>
             {

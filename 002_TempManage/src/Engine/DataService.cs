@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -118,14 +119,15 @@ namespace TempManage.Engine
                     {
                         cmd.Connection = conn;
                         // Only DeviceID, SerialID and Description are bound as parameters. The
-                        // numeric fields are written into the SQL text through ToString().
+                        // numeric fields are written into the SQL text through ToString(), the
+                        // doubles in the invariant culture so that the decimal point stays '.'.
                         tsql = "INSERT INTO [Report] (DeviceID,SerialID,DeviceType,FirmwareVersion,TemperatureUnit,StartDelay,LogInterval,Description,BeginTime,EndTime,DataCount,TotalTime,StartMode,StopMode,T_Max,T_Min,T_Average,H_Max,H_Min,H_Average,MKT,LT,LT_AlarmType,LT_DelayTime,HT,HT_AlarmType,HT_DelayTime,LH,LH_AlarmType,LH_DelayTime,HH,HH_AlarmType,HH_DelayTime,Status,CreateTime,IsDelete)" +
                             "VALUES(@DeviceID, @SerialID, " + ((int)_Report.DType).ToString() + ", " + _Report.FirmwareVersion.ToString() + ", " + _Report.TemperatureUnit.ToString() +
                             ", " + _Report.StartDelay.ToString() + "," + _Report.LogInterval.ToString() + ", @Description, " + _Report.BeginTime.ToString() + ", " + _Report.EndTime.ToString() + "," + _Report.DataCount.ToString() +
-                            ", " + _Report.TotalTime.ToString() + ", " + _Report.StartMode.ToString() + "," + _Report.StopMode.ToString() + "," + _Report.T_Max.ToString() + "," + _Report.T_Min.ToString() + 
-                            ", " + _Report.T_Average.ToString() + ", " + _Report.H_Max.ToString() + "," + _Report.H_Min.ToString() + ", " + _Report.H_Average.ToString() + ", " + _Report.MKT.ToString() +
-                            ", " + _Report.LT.ToString() + "," + _Report.LT_AlarmType.ToString() + "," + _Report.LT_DelayTime.ToString() + "," + _Report.HT.ToString() + "," + _Report.HT_AlarmType.ToString() + "," + _Report.HT_DelayTime.ToString() +
-                            ", " + _Report.LH.ToString() + "," + _Report.LH_AlarmType.ToString() + "," + _Report.LH_DelayTime.ToString() + "," + _Report.HH.ToString() + "," + _Report.HH_AlarmType.ToString() + "," + _Report.HH_DelayTime.ToString() +
+                            ", " + _Report.TotalTime.ToString() + ", " + _Report.StartMode.ToString() + "," + _Report.StopMode.ToString() + "," + _Report.T_Max.ToString(CultureInfo.InvariantCulture) + "," + _Report.T_Min.ToString(CultureInfo.InvariantCulture) + 
+                            ", " + _Report.T_Average.ToString(CultureInfo.InvariantCulture) + ", " + _Report.H_Max.ToString(CultureInfo.InvariantCulture) + "," + _Report.H_Min.ToString(CultureInfo.InvariantCulture) + ", " + _Report.H_Average.ToString(CultureInfo.InvariantCulture) + ", " + _Report.MKT.ToString(CultureInfo.InvariantCulture) +
+                            ", " + _Report.LT.ToString(CultureInfo.InvariantCulture) + "," + _Report.LT_AlarmType.ToString() + "," + _Report.LT_DelayTime.ToString() + "," + _Report.HT.ToString(CultureInfo.InvariantCulture) + "," + _Report.HT_AlarmType.ToString() + "," + _Report.HT_DelayTime.ToString() +
+                            ", " + _Report.LH.ToString(CultureInfo.InvariantCulture) + "," + _Report.LH_AlarmType.ToString() + "," + _Report.LH_DelayTime.ToString() + "," + _Report.HH.ToString(CultureInfo.InvariantCulture) + "," + _Report.HH_AlarmType.ToString() + "," + _Report.HH_DelayTime.ToString() +
                             "," + _Report.Status.ToString() + "," + _Report.CreateTime.ToString() + ",0)";
 
                         cmd.CommandText = tsql;
@@ -154,7 +156,7 @@ namespace TempManage.Engine
                                 // A reading is skipped only when both Temperature and Humidity
                                 // equal -1000. If either one holds a value, the row is kept.
                                 if (terminalData.Temperature != -1000 || terminalData.Humidity != -1000)
-                                    tsql += "INSERT INTO " + QuoteIdentifier(TableName) + "(Temperature,Humidity,Mark,CreateTime,IsDelete) VALUES(" + terminalData.Temperature.ToString() + "," + terminalData.Humidity.ToString() + "," + terminalData.Mark.ToString() + "," + terminalData.CreateTime.ToString() + ",0);";
+                                    tsql += "INSERT INTO " + QuoteIdentifier(TableName) + "(Temperature,Humidity,Mark,CreateTime,IsDelete) VALUES(" + terminalData.Temperature.ToString(CultureInfo.InvariantCulture) + "," + terminalData.Humidity.ToString(CultureInfo.InvariantCulture) + "," + terminalData.Mark.ToString() + "," + terminalData.CreateTime.ToString() + ",0);";
                             }
                             
                             if (tsql != "")
@@ -199,7 +201,7 @@ namespace TempManage.Engine
             // Single quotes in the name are doubled because here the name is used as a string
             // literal, not as an identifier.
             DataSet ds = SQLiteHelper.ExecuteDataSet(DatabaseName, "SELECT name FROM sqlite_master WHERE type='table' and name ='" + TableName.Replace("'", "''") + "' order by name");
-            if(ds == null || !ds.Tables.Contains(TableName))
+            if(ds == null || ds.Tables[0].Rows.Count == 0)
             {
                 SQLiteHelper.ExecuteNonQuery(DatabaseName,
                     "CREATE TABLE " + QuoteIdentifier(TableName) + " ( ID INTEGER PRIMARY KEY UNIQUE, Temperature REAL, Humidity REAL , Mark INT , CreateTime INTEGER, IsDelete INT )");

@@ -1873,7 +1873,9 @@ namespace TempManage.Engine
         #region
         public Model.Report GetReportTest()
         {
-            _DeviceConfig = null;
+            // Needs the cached config, as GetReport does.
+            if (_DeviceConfig == null)
+                return null;
             DATA_Count = 0;
             DATA_BeginTime = 0;
             DATA_Address_M = null;

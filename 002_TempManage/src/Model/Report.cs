@@ -422,6 +422,8 @@ namespace TempManage.Model
             try
             {
                 var templist = list.Where(a => a.Temperature != -1000).ToList();
+                if (templist.Count == 0)
+                    return result;
                 double t = 0;
                 double fMonitorT;
                 for (int i = 0; i < templist.Count; i++)
@@ -454,7 +456,8 @@ namespace TempManage.Model
         /// <summary>
         /// Same formula with readings in hundredths: (Temperature + 27310) / 100 is the kelvin
         /// value, and the result is scaled back by 100. Example: all readings 2500 gives 298.1 K
-        /// and (298.1 - 273.1) * 100 = 2500. A null list is caught and 0 is returned.
+        /// and (298.1 - 273.1) * 100 = 2500. A null list is caught and 0 is returned; a list with
+        /// no temperature reading gives -1000.
         /// </summary>
         public static double CalcMKT_TS(List<TerminalData> list)
         {
@@ -474,6 +477,8 @@ namespace TempManage.Model
                     d = d + Math.Exp(-1 * QUOT_MKT5 / (1 * ((double)(mkttemp.Temperature + 27310) / 100)));
                     c++;
                 }
+                if (c == 0)
+                    return -1000;
                 double v = Math.Log(d / c);
                 mktTempDouble = (QUOT_MKT5 / (-1 * v) - 273.1) * 100;
                 // Math.Round defaults to rounding half to even, unlike the truncation in CalcMKT.

@@ -28,8 +28,9 @@ namespace TempManage.Utils
             errMsg = "";
             int SuccessNumber = 0;
             // Each address separated by ';' gets its own message and send, so one bad address does
-            // not stop the rest, and the return value counts them one by one.
-            Array arr = toEmail.Split(';');
+            // not stop the rest, and the return value counts them one by one. Empty entries, as
+            // after a trailing ';', are skipped.
+            Array arr = toEmail.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < arr.Length; i++)
             {
                 // The SSL path uses System.Web.Mail and passes its settings as CDO configuration
@@ -113,6 +114,13 @@ namespace TempManage.Utils
                     catch(Exception e)
                     {
                         errMsg = errMsg+arr.GetValue(i).ToString()+":"+e.Message;
+                    }
+                    finally
+                    {
+                        // Releases the attachment files and the connection.
+                        msgs.Attachments.Dispose();
+                        msgs.Dispose();
+                        client.Dispose();
                     }
                 }
 

@@ -155,7 +155,10 @@ namespace TempManage.Utils
                     }
                 }
             }
-            catch (Exception) { return null; }
+            catch (Exception e) {
+                LogHelper.WriteLog(LogFile.Error, "SQLiteHelper ExecuteScalar => " + e.StackTrace + e.Message);
+                return null;
+            }
         }
 
         /// <summary>
@@ -177,7 +180,10 @@ namespace TempManage.Utils
                     return ds;
                 }
             }
-            catch (Exception) { return null; }
+            catch (Exception e) {
+                LogHelper.WriteLog(LogFile.Error, "SQLiteHelper ExecuteDataSet => " + e.StackTrace + e.Message);
+                return null;
+            }
         }
         #endregion
     }

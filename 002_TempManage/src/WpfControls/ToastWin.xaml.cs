@@ -30,8 +30,11 @@ namespace TempManage.WpfControls
                 toast.labMsg.Text = messgae;
                 System.Timers.Timer tt = new System.Timers.Timer(3 * 1000);
                 tt.Enabled = true; //是否执行System.Timers.Timer.Elapsed事件；
+                // Fires once; the timer is released when it has.
+                tt.AutoReset = false;
                 tt.Elapsed += (sender, e) =>
                 {
+                    tt.Dispose();
                     if (toast == null) return;
                     // Elapsed runs on a thread-pool thread, so the close is posted to the window's
                     // own dispatcher thread.

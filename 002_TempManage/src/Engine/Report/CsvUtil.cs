@@ -141,7 +141,7 @@ namespace TempManage.Engine.Report
 
                 sb.AppendLine("******************************");
 
-                List<TerminalData> lis = _Report.GetMarkList();
+                List<TerminalData> lis = _Report.Datas == null ? null : _Report.GetMarkList();
 
                 // Only the first six marked readings are listed; any beyond that are left out.
                 if (lis != null && lis.Count > 0)
@@ -203,7 +203,7 @@ namespace TempManage.Engine.Report
                         // threshold.
                         string mTime = "00/00/00 00:00:00";
                         int mCount = 0;
-                        for (int i = 0; i < _Report.Datas.Count; i++)
+                        for (int i = 0; i < _Report.DataCount; i++)
                         {
                             TerminalData data = _Report.Datas[i];
                             if (data.Temperature != -1000)
@@ -235,7 +235,7 @@ namespace TempManage.Engine.Report
                     {
                         string mTime = "00/00/00 00:00:00";
                         int mCount = 0;
-                        for (int i = 0; i < _Report.Datas.Count; i++)
+                        for (int i = 0; i < _Report.DataCount; i++)
                         {
                             TerminalData data = _Report.Datas[i];
                             if (data.Temperature != -1000)
@@ -264,7 +264,7 @@ namespace TempManage.Engine.Report
                     {
                         string mTime = "00/00/00 00:00:00";
                         int mCount = 0;
-                        for (int i = 0; i < _Report.Datas.Count; i++)
+                        for (int i = 0; i < _Report.DataCount; i++)
                         {
                             TerminalData data = _Report.Datas[i];
                             if (data.Humidity != -1000)
@@ -295,7 +295,7 @@ namespace TempManage.Engine.Report
                     {
                         string mTime = "00/00/00 00:00:00";
                         int mCount = 0;
-                        for (int i = 0; i < _Report.Datas.Count; i++)
+                        for (int i = 0; i < _Report.DataCount; i++)
                         {
                             TerminalData data = _Report.Datas[i];
                             if (data.Humidity != -1000)
@@ -326,7 +326,7 @@ namespace TempManage.Engine.Report
                     {
                         string mTime = "00/00/00 00:00:00";
                         int mCount = 0;
-                        for (int i = 0; i < _Report.Datas.Count; i++)
+                        for (int i = 0; i < _Report.DataCount; i++)
                         {
                             TerminalData data = _Report.Datas[i];
                             if (data.Temperature != -1000)
@@ -356,7 +356,7 @@ namespace TempManage.Engine.Report
                     {
                         string mTime = "00/00/00 00:00:00";
                         int mCount = 0;
-                        for (int i = 0; i < _Report.Datas.Count; i++)
+                        for (int i = 0; i < _Report.DataCount; i++)
                         {
                             TerminalData data = _Report.Datas[i];
                             if (data.Temperature != -1000)
@@ -394,7 +394,7 @@ namespace TempManage.Engine.Report
                         int mCount = 0;
                         int mAlarmCount = 0;
                         bool isAlarm = false;
-                        for (int i = 0; i < _Report.Datas.Count; i++)
+                        for (int i = 0; i < _Report.DataCount; i++)
                         {
                             TerminalData data = _Report.Datas[i];
                             if (data.Temperature != -1000)
@@ -461,7 +461,7 @@ namespace TempManage.Engine.Report
                         int mCount = 0;
                         int mAlarmCount = 0;
                         bool isAlarm = false;
-                        for (int i = 0; i < _Report.Datas.Count; i++)
+                        for (int i = 0; i < _Report.DataCount; i++)
                         {
                             TerminalData data = _Report.Datas[i];
                             if (data.Temperature != -1000)
@@ -516,7 +516,7 @@ namespace TempManage.Engine.Report
                         int mCount = 0;
                         int mAlarmCount = 0;
                         bool isAlarm = false;
-                        for (int i = 0; i < _Report.Datas.Count; i++)
+                        for (int i = 0; i < _Report.DataCount; i++)
                         {
                             TerminalData data = _Report.Datas[i];
                             if (data.Temperature != -1000)
@@ -571,7 +571,7 @@ namespace TempManage.Engine.Report
                         int mCount = 0;
                         int mAlarmCount = 0;
                         bool isAlarm = false;
-                        for (int i = 0; i < _Report.Datas.Count; i++)
+                        for (int i = 0; i < _Report.DataCount; i++)
                         {
                             TerminalData data = _Report.Datas[i];
                             if (data.Temperature != -1000)
@@ -629,7 +629,7 @@ namespace TempManage.Engine.Report
 
                     sb.AppendLine("******************************,******************************,******************************,******************************,******************************");
 
-                    foreach (var item in _Report.Datas)
+                    foreach (var item in _Report.Datas ?? new List<TerminalData>())
                     {
                         // The formatted date-time is split on its first space into date and time
                         // columns, so the format must contain a space. The unit is stripped

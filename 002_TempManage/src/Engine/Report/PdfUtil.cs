@@ -58,6 +58,7 @@ namespace TempManage.Engine.Report
                                  Model.Report report,
                                  String pdfChart)
         {
+            FileStream fout = null;
             try
             {
                 if (appServer == null)
@@ -118,9 +119,12 @@ namespace TempManage.Engine.Report
                 MemoryStream m = GeneratePDF_Summary();
                 MemoryStream[] ds = null;
                 // Data pages are built only when the list is enabled. With no readings
-                // TerminalDatas stays null and Pdf_PageSize keeps its last value.
+                // TerminalDatas stays null and Pdf_PageSize keeps its last value. A report whose
+                // data pages fail is not written.
                 if (this._Setting.IsShowDataList)
                     ds = GeneratePDF_Data();
+                if (this._Setting.IsShowDataList && ds == null)
+                    throw new Exception("data pages failed");
                 //输出的文件名称
                 String opFileName = this._Report.DeviceID
                                 + "-" + this._Report.SerialID
@@ -133,7 +137,7 @@ namespace TempManage.Engine.Report
                     + opFileName
                     + ".pdf";
                 //创建一个文件流对象
-                FileStream fout =
+                fout =
                     new FileStream(opFilePath, FileMode.Create);
                 //创建一个文档报告对象
                 iTextSharp.text.Document document =
@@ -174,6 +178,8 @@ namespace TempManage.Engine.Report
             catch (Exception e)
             {
                 Utils.LogHelper.WriteLog(Utils.LogFile.Error, "PdfUtil GeneratePDF => " + e.StackTrace + e.Message);
+                // The unfinished output file is closed and removed.
+                if (fout != null) { fout.Dispose(); File.Delete(fout.Name); }
                 // Any failure is logged and null returned, so callers must check for null instead
                 // of catching.
                 return null;
@@ -347,7 +353,7 @@ namespace TempManage.Engine.Report
                 }
                 formFields.SetField("txtStartMode", startModeString);
                 //获取mark点列表
-                List<TerminalData> markList = this._Report.GetMarkList();
+                List<TerminalData> markList = this._Report.Datas == null ? null : this._Report.GetMarkList();
                 // Up to six marked points fill txtMark1 to txtMark6; more are ignored, and none
                 // gives "N/A" in the first field only.
                 if (markList != null && markList.Count > 0)
@@ -427,7 +433,7 @@ namespace TempManage.Engine.Report
                         //时间点初始化为0
                         formFields.SetField("txtAlarmFirstPointTime1", "00/00/00 00:00:00");
                         int num = 0;
-                        for (int i = 0; i < this._Report.Datas.Count; i++)
+                        for (int i = 0; i < this._Report.DataCount; i++)
                         {
                             TerminalData td = this._Report.Datas[i];
                             if (td.Temperature != -1000)
@@ -476,7 +482,7 @@ namespace TempManage.Engine.Report
                         //时间点初始化为0
                         formFields.SetField("txtAlarmFirstPointTime2", "00/00/00 00:00:00");
                         int num = 0;
-                        for (int i = 0; i < this._Report.Datas.Count; i++)
+                        for (int i = 0; i < this._Report.DataCount; i++)
                         {
                             TerminalData td = this._Report.Datas[i];
                             if (td.Temperature != -1000)
@@ -513,7 +519,7 @@ namespace TempManage.Engine.Report
                         //时间点初始化为0
                         formFields.SetField("txtAlarmFirstPointTime3", "00/00/00 00:00:00");
                         int num = 0;
-                        for (int i = 0; i < this._Report.Datas.Count; i++)
+                        for (int i = 0; i < this._Report.DataCount; i++)
                         {
                             TerminalData td = this._Report.Datas[i];
                             if (td.Humidity != -1000)
@@ -550,7 +556,7 @@ namespace TempManage.Engine.Report
                         //时间点初始化为0
                         formFields.SetField("txtAlarmFirstPointTime4", "00/00/00 00:00:00");
                         int num = 0;
-                        for (int i = 0; i < this._Report.Datas.Count; i++)
+                        for (int i = 0; i < this._Report.DataCount; i++)
                         {
                             TerminalData td = this._Report.Datas[i];
                             if (td.Humidity != -1000)
@@ -591,7 +597,7 @@ namespace TempManage.Engine.Report
                         //时间点初始化为0
                         formFields.SetField("txtAlarmFirstPointTime2", "00/00/00 00:00:00");
                         int num = 0;
-                        for (int i = 0; i < this._Report.Datas.Count; i++)
+                        for (int i = 0; i < this._Report.DataCount; i++)
                         {
                             TerminalData td = this._Report.Datas[i];
                             if (td.Temperature != -1000)
@@ -629,7 +635,7 @@ namespace TempManage.Engine.Report
                         //时间点初始化为0
                         formFields.SetField("txtAlarmFirstPointTime3", "00/00/00 00:00:00");
                         int num = 0;
-                        for (int i = 0; i < this._Report.Datas.Count; i++)
+                        for (int i = 0; i < this._Report.DataCount; i++)
                         {
                             TerminalData td = this._Report.Datas[i];
                             if (td.Temperature != -1000)
@@ -677,7 +683,7 @@ namespace TempManage.Engine.Report
                         // Once set, the first-point time stays fixed at the reading where the
                         // delay was first met; later readings only add to num and sum.
                         bool flag = false;
-                        for (int i = 0; i < this._Report.Datas.Count; i++)
+                        for (int i = 0; i < this._Report.DataCount; i++)
                         {
 
                             TerminalData td = this._Report.Datas[i];
@@ -756,7 +762,7 @@ namespace TempManage.Engine.Report
                         int num = 0;
                         int sum = 0;
                         bool flag = false;
-                        for (int i = 0; i < this._Report.Datas.Count; i++)
+                        for (int i = 0; i < this._Report.DataCount; i++)
                         {
                             TerminalData td = this._Report.Datas[i];
                             if (td.Temperature != -1000)
@@ -823,7 +829,7 @@ namespace TempManage.Engine.Report
                         bool flag = false;
                         // In this branch the second limit pair is checked against temperature too,
                         // the same way as the data-page colouring below.
-                        for (int i = 0; i < this._Report.Datas.Count; i++)
+                        for (int i = 0; i < this._Report.DataCount; i++)
                         {
                             TerminalData td = this._Report.Datas[i];
                             if (td.Temperature != -1000)
@@ -888,7 +894,7 @@ namespace TempManage.Engine.Report
                         int num = 0;
                         int sum = 0;
                         bool flag = false;
-                        for (int i = 0; i < this._Report.Datas.Count; i++)
+                        for (int i = 0; i < this._Report.DataCount; i++)
                         {
                             TerminalData td = this._Report.Datas[i];
                             if (td.Temperature != -1000)
@@ -1263,8 +1269,9 @@ namespace TempManage.Engine.Report
             }
             catch (Exception e)
             {
-                // Failures are only logged, so the page is still built with that column empty.
+                // Logged, then passed on, so the data pages fail rather than miss a column.
                 Utils.LogHelper.WriteLog(Utils.LogFile.Error, "PdfUtil DrawingTable => " + e.StackTrace + e.Message);
+                throw;
             }
         }
 
@@ -1317,10 +1324,12 @@ namespace TempManage.Engine.Report
                 // Prints only after GeneratePDF has returned a path on this instance.
                 if (!String.IsNullOrEmpty(outFilePath))
                 {
-                    Spire.Pdf.PdfDocument d =
-                        new Spire.Pdf.PdfDocument();
-                    d.LoadFromFile(outFilePath);
-                    d.Print();
+                    using (Spire.Pdf.PdfDocument d =
+                        new Spire.Pdf.PdfDocument())
+                    {
+                        d.LoadFromFile(outFilePath);
+                        d.Print();
+                    }
                 }
             }
             catch (Exception e)

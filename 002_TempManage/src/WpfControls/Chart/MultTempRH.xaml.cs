@@ -17,8 +17,9 @@ namespace TempManage.WpfControls.Chart
     /// <summary>
     /// MultTempRH.xaml 的交互逻辑
     /// </summary>
-    public partial class MultTempRH : System.Windows.Controls.UserControl
+    public partial class MultTempRH : System.Windows.Controls.UserControl, System.ComponentModel.INotifyPropertyChanged
     {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         private AppServer _AppServer { get; set; }
         private List<Report> _Reports { get; set; }
         public PlotModel Model { get; private set; }
@@ -211,12 +212,14 @@ namespace TempManage.WpfControls.Chart
                 // Model is assigned before InvalidatePlot(true) so that the bound view redraws
                 // from the newly set ItemsSource lists.
                 this.Model = model;
+                // Tells the bound view that Model has changed.
+                PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(Model)));
                 model.InvalidatePlot(true);
                 #endregion
             }
             catch (Exception ex)
             {
-
+                LogHelper.WriteLog(LogFile.Error, "MultTempRH CreateChart => " + ex.StackTrace + ex.Message);
             }
         }
 

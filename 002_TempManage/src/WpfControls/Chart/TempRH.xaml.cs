@@ -15,8 +15,9 @@ namespace TempManage.WpfControls.Chart
     /// <summary>
     /// TempRH.xaml 的交互逻辑
     /// </summary>
-    public partial class TempRH : UserControl
+    public partial class TempRH : UserControl, System.ComponentModel.INotifyPropertyChanged
     {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         public Engine.AppServer _AppServer;
         public Model.Report _Report;
 
@@ -396,9 +397,12 @@ namespace TempManage.WpfControls.Chart
                 // Model is set only after the whole plot is built, and any exception leaves the
                 // earlier Model as it was.
                 this.Model = ploatModel;
+                // Tells the bound view that Model has changed.
+                PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(Model)));
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Utils.LogHelper.WriteLog(Utils.LogFile.Error, "TempRH CreateChart => " + e.StackTrace + e.Message);
             }
         }
     }
