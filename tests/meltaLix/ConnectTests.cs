@@ -32,20 +32,6 @@ namespace Tests.MeltaLix
             return done();
         }
 
-        // The form started as Main starts it, with one port, so it opens that port by itself.
-        static meltaLixRFGW Open(string port)
-        {
-            meltalixMenu.portList = new[] { port };
-            meltalixMenu.RF_Lora = 3;
-            meltalixMenu.MenuStat = meltaLixRFGW.StatPreparing;
-            meltalixMenu.RFGWstat = meltaLixRFGW.StatPreparing;
-            meltalixMenu.RFGWReturning2Menu = false;
-            meltalixMenu.showstatg1 = 0;
-            var form = new meltaLixRFGW();
-            form.Show();
-            return form;
-        }
-
         // A pty pair: the tool's end at dir/ttyUSB0, the gateway's end at dir/gw; with the stand-in
         // on the gateway's end when asked.
         static void WithGateway(bool standIn, Action<string, string> test)
@@ -78,7 +64,7 @@ namespace Tests.MeltaLix
         {
             WithGateway(true, (port, end) =>
             {
-                using (var form = Open(port))
+                using (var form = StartTests.Start(port))
                 {
                     Assert.True(Pump(() => Get<Label>(form, "Ready_label").Text == "Ready", 20000));
                     Assert.Equal(port, Get<System.IO.Ports.SerialPort>(form, "serialPort1").PortName);
@@ -108,7 +94,7 @@ namespace Tests.MeltaLix
         {
             WithGateway(false, (port, end) =>
             {
-                using (var form = Open(port))
+                using (var form = StartTests.Start(port))
                 {
                     int told = 0;
                     var closer = new System.Windows.Forms.Timer { Interval = 100 };
@@ -137,7 +123,7 @@ namespace Tests.MeltaLix
         {
             WithGateway(false, (port, end) =>
             {
-                using (var form = Open(port))
+                using (var form = StartTests.Start(port))
                 {
                     form.inSending = true;
                     Call(form, "send", "#DA");
@@ -155,7 +141,7 @@ namespace Tests.MeltaLix
         [Fact]
         public void LinesAreAssembledAcrossChunks()
         {
-            using (var form = Open("/dev/ttyUSB97"))
+            using (var form = StartTests.Start("/dev/ttyUSB97"))
             {
                 // A line split over two chunks, then several lines in one chunk with a tail.
                 Call(form, "regRecvRingBuf", "50");
@@ -176,7 +162,7 @@ namespace Tests.MeltaLix
         [Fact]
         public void NearlyFullLineBufferCarriesTheRestOver()
         {
-            using (var form = Open("/dev/ttyUSB97"))
+            using (var form = StartTests.Start("/dev/ttyUSB97"))
             {
                 form.recvLINERingBuf = new string[8];
                 form.recvLINERingBufWIxMax = 8;

@@ -10,8 +10,8 @@ namespace Tests.MeltaLix
     public class StartTests
     {
         // The start as Main sets it up (RF gateway mode, menu and form preparing), then shown as
-        // Application.Run shows it.
-        static meltaLixRFGW Start(string port)
+        // Application.Run shows it. With one port, the form opens that port by itself.
+        internal static meltaLixRFGW Start(string port)
         {
             meltalixMenu.portList = port == null ? null : new[] { port };
             meltalixMenu.RF_Lora = 3;

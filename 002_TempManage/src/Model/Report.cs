@@ -390,13 +390,13 @@ namespace TempManage.Model
 
 
         /// <summary>
-        /// Datas is null until Generate runs, so calling this earlier throws. Marked points are
-        /// returned in their original order.
+        /// Null Datas counts as no readings and gives an empty list. Marked points are returned
+        /// in their original order.
         /// </summary>
         public List<TerminalData> GetMarkList()
         {
             var list = new List<TerminalData>();
-            foreach (var data in Datas)
+            foreach (var data in Datas ?? new List<TerminalData>())
             {
                 if (data.Mark == 1)
                     list.Add(data);

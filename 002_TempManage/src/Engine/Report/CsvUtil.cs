@@ -141,7 +141,7 @@ namespace TempManage.Engine.Report
 
                 sb.AppendLine("******************************");
 
-                List<TerminalData> lis = _Report.Datas == null ? null : _Report.GetMarkList();
+                List<TerminalData> lis = _Report.GetMarkList();
 
                 // Only the first six marked readings are listed; any beyond that are left out.
                 if (lis != null && lis.Count > 0)

@@ -353,7 +353,7 @@ namespace TempManage.Engine.Report
                 }
                 formFields.SetField("txtStartMode", startModeString);
                 //获取mark点列表
-                List<TerminalData> markList = this._Report.Datas == null ? null : this._Report.GetMarkList();
+                List<TerminalData> markList = this._Report.GetMarkList();
                 // Up to six marked points fill txtMark1 to txtMark6; more are ignored, and none
                 // gives "N/A" in the first field only.
                 if (markList != null && markList.Count > 0)
