@@ -1046,7 +1046,7 @@ namespace TempManage
                     if (AlarmDelayTime < 0 || AlarmDelayTime > 57600)
                     {
                         MessageBox.Show(Properties.Resources.l_159 + " [00:00:00 - " + GetTimeString(57600) + "] ", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
-                        cbbDelayTime_h.Focus();
+                        cbbAlarmDelayTime_h.Focus();
                         return null;
                     }
                 }
@@ -1829,6 +1829,7 @@ namespace TempManage
 
                 List<Report> reports = _AppServer.GetReports(PageIndex, PageSize, BeginTime, EndTime, strWhere, out TotalCount);
 
+                dgData.LoadingRow -= DgData_LoadingRow;
                 dgData.LoadingRow += DgData_LoadingRow;
 
                 dgData.ItemsSource = reports.Select(a => new

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using TempManage.Utils;
 
@@ -512,7 +513,7 @@ namespace TempManage.Model
             if (temperature > 160) return "HI";
             if (temperature < -60) return "LO";
 
-            var result = GetTemperature(temperature) + "";
+            var result = GetTemperature(temperature).ToString(CultureInfo.InvariantCulture);
 
             // Whole numbers print with no decimal point, so 25 becomes "25.0".
             if (result.IndexOf(".") == -1)
