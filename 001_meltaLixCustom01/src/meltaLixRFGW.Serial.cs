@@ -649,7 +649,6 @@ namespace meltaLixCustom01 {
                 else {
                     //NLがある
                     LogWrite("put... wNL recvRBix = " + recvRingBufRIx.ToString());
-                    int recvRBix = recvRingBufRIx;
                     LogWrite("put... wNL recvdat = " + recvdata);
                     // A chunk ending in '\n' splits into the complete lines plus a trailing empty
                     // element, which is counted and stored as well.

@@ -497,7 +497,6 @@ namespace meltaLixCustom01
             // The path is relative, so the file is looked up in the current working directory, and
             // it is read as Shift_JIS.
             string filepath = ".\\meltalix.ini";
-            string texts = "";
 
             try
             {
@@ -529,7 +528,6 @@ namespace meltaLixCustom01
                                     cnt++;
                                 }
                                 chkSIOOKstrs[cnt - 1] = line;
-                                texts += line + "\r\n";
                             }
                     }
 
@@ -838,7 +836,7 @@ namespace meltaLixCustom01
             // Matches COM followed by one to three digits with no leading zero, anywhere in the
             // name. "USB Serial Port (COM3)" matches, and the full device name, not just "COM3",
             // is returned. COM0 is never matched.
-            Regex registryKeyRegex = new Regex("(COM[1-9][0-9]?[0-9]?)");
+            Regex comPortRegex = new Regex("(COM[1-9][0-9]?[0-9]?)");
             using (ManagementClass mc = new ManagementClass("Win32_PnPEntity"))
             using (ManagementObjectCollection allObjs = mc.GetInstances())
             foreach (ManagementObject obj in allObjs)
@@ -849,7 +847,7 @@ namespace meltaLixCustom01
                 if (o == null)
                     continue;
                 string deviceName = o.ToString();
-                if (registryKeyRegex.IsMatch(deviceName))
+                if (comPortRegex.IsMatch(deviceName))
                 {
                     deviceNameList.Add(deviceName);
                 }
@@ -859,9 +857,9 @@ namespace meltaLixCustom01
             {
                 string[] ret = new string[deviceNameList.Count];
                 int ix = 0;
-                foreach (Object lnth in deviceNameList)
+                foreach (Object deviceNameItem in deviceNameList)
                 {
-                    ret[ix++] = lnth.ToString();
+                    ret[ix++] = deviceNameItem.ToString();
                 }
                 return ret;
             }

@@ -16,12 +16,12 @@ namespace Tests.MeltaLix
     {
         static readonly string Root = Path.GetFullPath(Path.Combine(
             Path.GetDirectoryName(new Uri(typeof(ConnectTests).Assembly.CodeBase).LocalPath), "../../../.."));
-        const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Instance;
+        const BindingFlags NonPublicInstance = BindingFlags.NonPublic | BindingFlags.Instance;
 
-        static T Get<T>(meltaLixRFGW form, string name) => (T)typeof(meltaLixRFGW).GetField(name, Any).GetValue(form);
+        static T Get<T>(meltaLixRFGW form, string name) => (T)typeof(meltaLixRFGW).GetField(name, NonPublicInstance).GetValue(form);
 
         static void Call(meltaLixRFGW form, string name, params object[] args) =>
-            typeof(meltaLixRFGW).GetMethod(name, Any).Invoke(form, args);
+            typeof(meltaLixRFGW).GetMethod(name, NonPublicInstance).Invoke(form, args);
 
         static string[] ComLog(meltaLixRFGW form) => Get<ListBox>(form, "COMLOG_listBox").Items.Cast<string>().ToArray();
 
