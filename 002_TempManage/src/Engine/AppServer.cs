@@ -153,7 +153,7 @@ namespace TempManage.Engine
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogFile.Error, this.GetType().ToString() + " USBEventHandler => " + ex.Message.ToString());
+                LogHelper.WriteLog(LogFile.Error, this.GetType().ToString() + " USBEventHandler => " + ex.Message);
             }
         }
         private void IsFindDevice()
@@ -461,8 +461,7 @@ namespace TempManage.Engine
         {
             try
             {
-                DateTime dateTime = DateTimeUtil.GetDateTime(dt);
-                return dateTime.ToString(GetDateTimeFormat());
+                return DateTimeUtil.GetDateTime(dt).ToString(GetDateTimeFormat());
             }
             catch (Exception ex)
             {
@@ -515,8 +514,7 @@ namespace TempManage.Engine
         {
             try
             {
-                var assembly = Assembly.GetExecutingAssembly();
-                return assembly.GetName().Version.ToString(3);
+                return Assembly.GetExecutingAssembly().GetName().Version.ToString(3);
             }
             catch (Exception ex)
             {

@@ -94,12 +94,12 @@ namespace TempManage.Engine
                 // This count includes rows already marked deleted, because IsDelete is not
                 // filtered. A soft-deleted session therefore still uses up its serial number.
                 string tsql = "SELECT count(*) FROM [Report] where DeviceID = '" + _Report.DeviceID.Replace("'", "''") + "';";
-                Int32 num = TypeConvert.GetInt(SQLiteHelper.ExecuteScalar(DatabaseName, tsql));
+                Int32 existingCount = TypeConvert.GetInt(SQLiteHelper.ExecuteScalar(DatabaseName, tsql));
 
                 // A missing SerialID becomes the next number for this device, zero-padded to six
                 // digits. For example, three existing rows give "000004".
                 if (String.IsNullOrEmpty(_Report.SerialID))
-                    _Report.SerialID = (num + 1).ToString().PadLeft(6, '0');
+                    _Report.SerialID = (existingCount + 1).ToString().PadLeft(6, '0');
 
                 // The readings table name is "TerminalData_" + DeviceID + "-" + SerialID.
                 // GetReport and DelReport rebuild the same name from the stored row, so this
@@ -575,13 +575,13 @@ namespace TempManage.Engine
         /// </summary>
         public static int DelReports(int[] ids)
         {
-            int num = 0;
+            int deletedCount = 0;
             for (int i = 0; i < ids.Count(); i++)
             {
                 if (DelReport(ids[i]))
-                    num++;
+                    deletedCount++;
             }
-            return num;
+            return deletedCount;
         }
 
         /// <summary>

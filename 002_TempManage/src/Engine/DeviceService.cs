@@ -83,7 +83,7 @@ namespace TempManage.Engine
                     for (int i = 0; i < hdlList.Length; i++)
                     {
                         UHANDLE hdl = hdlList[hdlList.Length - 1 - i];
-                        if (((IntPtr)hdl.hdl).ToInt32() > 0)
+                        if (hdl.hdl.ToInt32() > 0)
                             return hdl.hdl;
                     }
                 }
@@ -107,7 +107,7 @@ namespace TempManage.Engine
                 // the old one open.
                 TM_RemoveDevice();
                 hSCSI = TM_FindDevice();
-                if (((IntPtr)hSCSI).ToInt32() > 0)
+                if (hSCSI.ToInt32() > 0)
                     isOk = true;
                 LogHelper.WriteLog(LogFile.Debug, this.GetType().ToString() + " TM_CreateDevice => hSCSI:" + hSCSI.ToString());
             }
@@ -131,7 +131,7 @@ namespace TempManage.Engine
             try
             {
                 // A handle of zero means not connected, so the first read connects lazily.
-                if (((IntPtr)hSCSI).ToInt32() == 0)
+                if (hSCSI.ToInt32() == 0)
                     TM_CreateDevice();
                 isOk = SendHReadData(hSCSI, cmd, bytes, bytes.Length, addr);
                 // One retry after reconnecting and waiting 1 s. Only the second result is
@@ -166,7 +166,7 @@ namespace TempManage.Engine
             bool isOk = false;
             try
             {
-                if (((IntPtr)hSCSI).ToInt32() == 0)
+                if (hSCSI.ToInt32() == 0)
                     TM_CreateDevice();
                 isOk = SendHWriteData(hSCSI, cmd, bytes, bytes.Length, addr);
                 // Same single retry as for reads. The same bytes are written again.
@@ -195,7 +195,7 @@ namespace TempManage.Engine
         {
             try
             {
-                if (((IntPtr)hSCSI).ToInt32() > 0)
+                if (hSCSI.ToInt32() > 0)
                     CloseHandle(hSCSI);
                 hSCSI = new IntPtr(0);
                 LogHelper.WriteLog(LogFile.Debug, this.GetType().ToString() + " TM_RemoveDevice ");
@@ -426,7 +426,7 @@ namespace TempManage.Engine
                 // 104. Codes containing hex letters would throw here.
                 if(Convert.ToInt32(_Device.Hardware)>= Convert.ToInt32("0100"))
                 {
-                    int timezone2 = Convert.ToInt32(bytes[28]);
+                    int timezone2 = bytes[28];
                     // Byte 28 holds the time zone minutes. Values above 60 are treated as 0.
                     if (timezone2 < 0 || timezone2 > 60)
                         timezone2 = 0;
@@ -442,16 +442,16 @@ namespace TempManage.Engine
                         // byte. Trailing zero hex digits are trimmed, and an odd length is padded
                         // back. For example, "41423000" becomes "41423" and then "414230", so a
                         // real 0x30 byte survives.
-                        byte[] bytes34431 = BytesUtil.CloneRange<byte>(bytes,36, bytes.Length - 36-1);
-                        string strhex34431 = BytesUtil.ToHexString(bytes34431).TrimEnd(new char[]{'0'});
-                        if (strhex34431.Length % 2 != 0)
-                            strhex34431 += "0";
+                        byte[] descBytes = BytesUtil.CloneRange<byte>(bytes,36, bytes.Length - 36-1);
+                        string descHex = BytesUtil.ToHexString(descBytes).TrimEnd(new char[]{'0'});
+                        if (descHex.Length % 2 != 0)
+                            descHex += "0";
                         // Chinese descriptions use the system default ANSI code page, and others
                         // use ASCII. The language byte decides which, on both read and write.
                         if (dconfig.PDFLanguage == "zh-CN")
-                            dconfig.Description = Encoding.Default.GetString(BytesUtil.FromHexString(strhex34431));
+                            dconfig.Description = Encoding.Default.GetString(BytesUtil.FromHexString(descHex));
                         else
-                            dconfig.Description = Encoding.ASCII.GetString(BytesUtil.FromHexString(strhex34431));
+                            dconfig.Description = Encoding.ASCII.GetString(BytesUtil.FromHexString(descHex));
                     }
                 }
                 if (Convert.ToInt32(_Device.Hardware) >= Convert.ToInt32("0104"))
@@ -480,21 +480,21 @@ namespace TempManage.Engine
                     }
                     dconfig.LCD = -1;
                     if (bytes[42] != 0)
-                        dconfig.LCD = Convert.ToInt32(bytes[42]);
+                        dconfig.LCD = bytes[42];
                     // Byte 43 set to zero means no start time, written as -1. This overrides
                     // whatever date was parsed above.
                     if (bytes[43] == 0)
                         dconfig.StartTime = -1;
                     // On hardware 0104 the description starts at byte 48 instead of 36.
-                    byte[] bytes34431 = BytesUtil.CloneRange<byte>(bytes, 48, bytes.Length - 48 - 1);
-                    string strhex34431 = BytesUtil.ToHexString(bytes34431).TrimEnd(new char[] { '0' });
-                    if (strhex34431.Length % 2 != 0)
-                        strhex34431 += "0";
+                    byte[] descBytes = BytesUtil.CloneRange<byte>(bytes, 48, bytes.Length - 48 - 1);
+                    string descHex = BytesUtil.ToHexString(descBytes).TrimEnd(new char[] { '0' });
+                    if (descHex.Length % 2 != 0)
+                        descHex += "0";
                     
                     if (dconfig.PDFLanguage == "zh-CN")
-                        dconfig.Description = Encoding.Default.GetString(BytesUtil.FromHexString(strhex34431));
+                        dconfig.Description = Encoding.Default.GetString(BytesUtil.FromHexString(descHex));
                     else
-                        dconfig.Description = Encoding.ASCII.GetString(BytesUtil.FromHexString(strhex34431));
+                        dconfig.Description = Encoding.ASCII.GetString(BytesUtil.FromHexString(descHex));
                 }
                 // A clone is cached, so later edits to the returned object do not change the
                 // config that GetReport relies on.
@@ -514,7 +514,7 @@ namespace TempManage.Engine
                 return false;
             try
             {
-                byte[] bytes = new byte[28];
+                byte[] bytes;
                 if (_Device.Hardware == "0100")
                     bytes = new byte[92];
                 else if (_Device.Hardware == "0104")
@@ -540,13 +540,13 @@ namespace TempManage.Engine
                         // Rounded to tenths before being stored as a signed 16-bit value.
                         // Convert.ToInt16 throws beyond ±3276.7; the exception is caught below and
                         // the write is reported as failed.
-                        short temp = Convert.ToInt16(Math.Round(Convert.ToDouble(ta.H) * 10,0));
+                        short temp = Convert.ToInt16(Math.Round(ta.H * 10,0));
                         bytes[4] = (byte)temp;
                         bytes[5] = (byte)(temp >> 8);
                     }
                     if (ta.L_Enable && ta.L != -1000d)
                     {
-                        short temp = Convert.ToInt16(Math.Round(Convert.ToDouble(ta.L) * 10, 0));
+                        short temp = Convert.ToInt16(Math.Round(ta.L * 10, 0));
                         bytes[6] = (byte)temp;
                         bytes[7] = (byte)(temp >> 8);
                     }
@@ -624,10 +624,10 @@ namespace TempManage.Engine
                     }
                     if (Convert.ToInt32(_Device.Hardware) >= Convert.ToInt32("0104"))
                     {
-                        int value1 = Convert.ToInt32(Convert.ToDouble(config.TemperatureCalibration) * 10);
+                        int value1 = Convert.ToInt32(config.TemperatureCalibration * 10);
                         short s1 = Convert.ToInt16(value1);
                         bytes[32] = (byte)s1; bytes[33] = (byte)(s1 >> 8);
-                        int value2 = Convert.ToInt32(Convert.ToDouble(config.HumidityCalibration) * 10);
+                        int value2 = Convert.ToInt32(config.HumidityCalibration * 10);
                         short s2 = Convert.ToInt16(value2);
                         bytes[34] = (byte)s2; bytes[35] = (byte)(s2 >> 8);
                         // Only a positive StartTime writes a date. A StartTime of 0 still sets the
@@ -742,8 +742,7 @@ namespace TempManage.Engine
                 return null;
             try
             {
-                byte[] bytes = null;
-                bytes = new byte[104];
+                byte[] bytes = new byte[104];
                 if (!TM_ReadDeviceData(0xec, 0x18000, ref bytes))
                     return null;
                 string strhex = "";
@@ -797,7 +796,7 @@ namespace TempManage.Engine
                 string _mi = Convert.ToString(bytes[24]);
                 string _s = Convert.ToString(bytes[25]);
                 dconfig.DeviceDateTime =DateTimeUtil.GetTimestamp(Convert.ToDateTime(_y + "/" + _m + "/" + _d + " " + _h + ":" + _mi + ":" + _s));
-                int timezone2 = Convert.ToInt32(bytes[28]);
+                int timezone2 = bytes[28];
                 if (timezone2 < 0 || timezone2 > 60)
                     timezone2 = 0;
                 dconfig.DeviceDateTime = DateTimeUtil.GetTimestamp(Convert.ToDateTime(_y + "/" + _m + "/" + _d + " " + _h + ":" + _mi + ":" + _s));
@@ -825,17 +824,17 @@ namespace TempManage.Engine
                 }
                 dconfig.LCD = -1;
                 if (bytes[42] != 0)
-                    dconfig.LCD = Convert.ToInt32(bytes[42]);
+                    dconfig.LCD = bytes[42];
                 if (bytes[43] == 0)
                     dconfig.StartTime = -1;
-                byte[] bytes34431 = BytesUtil.CloneRange<byte>(bytes, 48, bytes.Length - 48 - 1);
-                string strhex34431 = BytesUtil.ToHexString(bytes34431).TrimEnd(new char[] { '0' });
-                if (strhex34431.Length % 2 != 0)
-                    strhex34431 += "0";
+                byte[] descBytes = BytesUtil.CloneRange<byte>(bytes, 48, bytes.Length - 48 - 1);
+                string descHex = BytesUtil.ToHexString(descBytes).TrimEnd(new char[] { '0' });
+                if (descHex.Length % 2 != 0)
+                    descHex += "0";
                 if (dconfig.PDFLanguage == "zh-CN")
-                    dconfig.Description = Encoding.Default.GetString(BytesUtil.FromHexString(strhex34431));
+                    dconfig.Description = Encoding.Default.GetString(BytesUtil.FromHexString(descHex));
                 else
-                    dconfig.Description = Encoding.ASCII.GetString(BytesUtil.FromHexString(strhex34431));
+                    dconfig.Description = Encoding.ASCII.GetString(BytesUtil.FromHexString(descHex));
                 _DeviceConfig = (DeviceConfig)dconfig.Clone();
                 return _DeviceConfig;
             }
@@ -868,13 +867,13 @@ namespace TempManage.Engine
                     AlarmSetting ta = config.TemperatureAlarmList[0];
                     if (ta.H_Enable && ta.H != -1000d)
                     {
-                        short temp = Convert.ToInt16(Math.Round(Convert.ToDouble(ta.H) * 10, 0));
+                        short temp = Convert.ToInt16(Math.Round(ta.H * 10, 0));
                         bytes[4] = (byte)temp;
                         bytes[5] = (byte)(temp >> 8);
                     }
                     if (ta.L_Enable && ta.L != -1000d)
                     {
-                        short temp = Convert.ToInt16(Math.Round(Convert.ToDouble(ta.L) * 10, 0));
+                        short temp = Convert.ToInt16(Math.Round(ta.L * 10, 0));
                         bytes[6] = (byte)temp;
                         bytes[7] = (byte)(temp >> 8);
                     }
@@ -916,7 +915,7 @@ namespace TempManage.Engine
                 if (config.ChartSet == 1)
                     bytes[30] = 0x1A;
                 //temp calibration
-                int value1 = Convert.ToInt32(Convert.ToDouble(config.TemperatureCalibration) * 10);
+                int value1 = Convert.ToInt32(config.TemperatureCalibration * 10);
                 short s1 = Convert.ToInt16(value1);
                 bytes[32] = (byte)s1; bytes[33] = (byte)(s1 >> 8);
                 if (config.StartTime > 0)
@@ -1003,8 +1002,7 @@ namespace TempManage.Engine
                 return null;
             try
             {
-                byte[] bytes = null;
-                bytes = new byte[256];
+                byte[] bytes = new byte[256];
                 if (!TM_ReadDeviceData(0xec, 0x18000, ref bytes))
                     return null;
                 string strhex = "";
@@ -1054,7 +1052,7 @@ namespace TempManage.Engine
                 else if (bytes[20] <= 12)
                     timezone1 = bytes[20];
                 dconfig.Timezone[0] = timezone1;
-                int timezone2 = Convert.ToInt32(bytes[21]);
+                int timezone2 = bytes[21];
                 if (timezone2 < 0 || timezone2 > 60)
                     timezone2 = 0;
                 dconfig.Timezone[1] = timezone2;
@@ -1081,7 +1079,7 @@ namespace TempManage.Engine
                 dconfig.TemperatureCalibration = Convert.ToDouble(ts_temp) / 10;
                 dconfig.LCD = -1;
                 if (bytes[34] != 0)
-                    dconfig.LCD = Convert.ToInt32(bytes[34]);
+                    dconfig.LCD = bytes[34];
                 // U08 always reports Japanese and reads its description as Shift_JIS.
                 dconfig.PDFLanguage = "ja";
                 dconfig.ChartSet = 0;
@@ -1091,43 +1089,43 @@ namespace TempManage.Engine
                 AlarmSetting tsas1 = new AlarmSetting();
                 // 0x1A means enabled. Each of the two alarm entries holds a low and a high limit,
                 // each with its own type and delay.
-                tsas1.L_Enable = (bytes[64] == 0x1A) ? 1 == 1 : 0 == 1;
+                tsas1.L_Enable = bytes[64] == 0x1A;
                 tsas1.L_AlarmType = (bytes[65] == 0x1A) ? 1 : 0;
                 double temp1 = bytes[67] * 256 + bytes[66];
                 if (temp1 > 32767)
                     temp1 = (temp1 - 65536) / 10d;
                 else
                     temp1 = temp1 / 10d;
-                tsas1.L = (double)temp1;
+                tsas1.L = temp1;
                 tsas1.L_DelayTime = bytes[69] * 256 + bytes[68];
-                tsas1.H_Enable = (bytes[72] == 0x1A) ? 1 == 1 : 0 == 1;
+                tsas1.H_Enable = bytes[72] == 0x1A;
                 tsas1.H_AlarmType = (bytes[73] == 0x1A) ? 1 : 0;
                 double temp2 = bytes[75] * 256 + bytes[74];
                 if (temp2 > 32767)
                     temp2 = (temp2 - 65536) / 10d;
                 else
                     temp2 = temp2 / 10d;
-                tsas1.H = (double)temp2;
+                tsas1.H = temp2;
                 tsas1.H_DelayTime = bytes[77] * 256 + bytes[76];
 
                 AlarmSetting tsas2 = new AlarmSetting();
-                tsas2.L_Enable = (bytes[80] == 0x1A) ? 1 == 1 : 0 == 1;
+                tsas2.L_Enable = bytes[80] == 0x1A;
                 tsas2.L_AlarmType = (bytes[81] == 0x1A) ? 1 : 0;
                 double temp3 = bytes[83] * 256 + bytes[82];
                 if (temp3 > 32767)
                     temp3 = (temp3 - 65536) / 10d;
                 else
                     temp3 = temp3 / 10d;
-                tsas2.L = (double)temp3;
+                tsas2.L = temp3;
                 tsas2.L_DelayTime = bytes[85] * 256 + bytes[84];
-                tsas2.H_Enable = (bytes[88] == 0x1A) ? 1 == 1 : 0 == 1;
+                tsas2.H_Enable = bytes[88] == 0x1A;
                 tsas2.H_AlarmType = (bytes[89] == 0x1A) ? 1 : 0;
                 double temp4 = bytes[91] * 256 + bytes[90];
                 if (temp4 > 32767)
                     temp4 = (temp4 - 65536) / 10d;
                 else
                     temp4 = temp4 / 10d;
-                tsas2.H = (double)temp4;
+                tsas2.H = temp4;
                 tsas2.H_DelayTime = bytes[93] * 256 + bytes[92];
 
                 dconfig.TemperatureAlarmList = new List<AlarmSetting>();
@@ -1135,11 +1133,11 @@ namespace TempManage.Engine
                 dconfig.TemperatureAlarmList.Add(tsas2);
 
                 // The description occupies 120 bytes starting at 128.
-                byte[] bytes34431 = BytesUtil.CloneRange<byte>(bytes, 128, 120);
-                string strhex34431 = BytesUtil.ToHexString(bytes34431).TrimEnd(new char[] { '0' });
-                if (strhex34431.Length % 2 != 0)
-                    strhex34431 += "0";
-                dconfig.Description = System.Text.Encoding.GetEncoding("shift_jis").GetString(BytesUtil.FromHexString(strhex34431));
+                byte[] descBytes = BytesUtil.CloneRange<byte>(bytes, 128, 120);
+                string descHex = BytesUtil.ToHexString(descBytes).TrimEnd(new char[] { '0' });
+                if (descHex.Length % 2 != 0)
+                    descHex += "0";
+                dconfig.Description = System.Text.Encoding.GetEncoding("shift_jis").GetString(BytesUtil.FromHexString(descHex));
 #endregion
                 _DeviceConfig = (DeviceConfig)dconfig.Clone();
                 return _DeviceConfig;
@@ -1243,7 +1241,7 @@ namespace TempManage.Engine
                     bytes[28] = (byte)(dt2.Minute);
                     bytes[29] = (byte)(dt2.Second);
                 }
-                int value1 = Convert.ToInt32(Convert.ToDouble(config.TemperatureCalibration) * 10);
+                int value1 = Convert.ToInt32(config.TemperatureCalibration * 10);
                 short s1 = Convert.ToInt16(value1);
                 bytes[30] = (byte)s1; bytes[31] = (byte)(s1 >> 8);
                 bytes[34] = 0x00;
@@ -1332,9 +1330,8 @@ namespace TempManage.Engine
                         }
                     }
                 }
-                byte[] b = null;
                 // U08 descriptions are Shift_JIS, regardless of the language setting.
-                b = System.Text.Encoding.GetEncoding("shift_jis").GetBytes(config.Description);
+                byte[] b = System.Text.Encoding.GetEncoding("shift_jis").GetBytes(config.Description);
                 if (b != null)
                 {
                     // Always fills all 120 bytes, so a shorter description clears what a longer
@@ -1786,14 +1783,14 @@ namespace TempManage.Engine
                             {
                                 int lstartAddrL = iAddressRH + iAddressOffset * 2;
                                 byte[] bytesL = new byte[length_L * 2];
-                                byte[] bAddressT = BitConverter.GetBytes(lstartAddrL);
-                                if (!TM_ReadDeviceData(0xec, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, bAddressT[2], bAddressT[1], bAddressT[0] }), 16), ref bytesL))
+                                byte[] bAddressRH = BitConverter.GetBytes(lstartAddrL);
+                                if (!TM_ReadDeviceData(0xec, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, bAddressRH[2], bAddressRH[1], bAddressRH[0] }), 16), ref bytesL))
                                     return null;
 
                                 int lstartAddrH = iAddressRH;
                                 byte[] bytesH = new byte[(DATA_Count - length_L) * 2];
-                                bAddressT = BitConverter.GetBytes(lstartAddrH);
-                                if (!TM_ReadDeviceData(0xec, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, bAddressT[2], bAddressT[1], bAddressT[0] }), 16), ref bytesH))
+                                bAddressRH = BitConverter.GetBytes(lstartAddrH);
+                                if (!TM_ReadDeviceData(0xec, Convert.ToInt32(BytesUtil.ToHexString(new byte[] { 0x01, bAddressRH[2], bAddressRH[1], bAddressRH[0] }), 16), ref bytesH))
                                     return null;
                                 bytesL.CopyTo(bytesRH, 0);
                                 bytesH.CopyTo(bytesRH, bytesL.Length);
@@ -1886,10 +1883,9 @@ namespace TempManage.Engine
             {
                 Model.Report report = new Model.Report(_DeviceConfig);
 
-                byte[] bytes = null;
                 // A fixed captured record block stands in for the device read, so the parsing can
                 // run without hardware.
-                bytes = BytesUtil.FromHexString("54552C00262610000002B30114070A09080F3F00000000000600010000403C000300000004030002010800000100AA550D0A00200000000055534243790F0000");
+                byte[] bytes = BytesUtil.FromHexString("54552C00262610000002B30114070A09080F3F00000000000600010000403C000300000004030002010800000100AA550D0A00200000000055534243790F0000");
 
                 if (bytes == null || bytes[0] != 0x54 || bytes[1] != 0x55)
                     return null;

@@ -106,7 +106,7 @@ namespace TempManage.Engine.Report
 
                 // TotalTime is in milliseconds, unlike the delays and interval, which are in
                 // seconds.
-                sb.AppendLine(Resources.l_238 + ":      " + _AppServer.GetTimeSpan(TimeSpan.FromMilliseconds(_Report.TotalTime)).ToString());
+                sb.AppendLine(Resources.l_238 + ":      " + _AppServer.GetTimeSpan(TimeSpan.FromMilliseconds(_Report.TotalTime)));
 
                 // Start and stop modes not matched below keep these default labels.
                 string startModeStr = Resources.l_151;
@@ -141,39 +141,39 @@ namespace TempManage.Engine.Report
 
                 sb.AppendLine("******************************");
 
-                List<TerminalData> lis = _Report.GetMarkList();
+                List<TerminalData> markList = _Report.GetMarkList();
 
                 // Only the first six marked readings are listed; any beyond that are left out.
-                if (lis != null && lis.Count > 0)
+                if (markList != null && markList.Count > 0)
                 {
-                    if (lis.Count > 0)
+                    if (markList.Count > 0)
                     {
-                        sb.AppendLine("1." + _AppServer.GetDateTime(lis[0].CreateTime) + " " + _Report.GetStringTemperature(lis[0].Temperature) + " " + (lis[0].Humidity == -1000 ? "--" : lis[0].Humidity.ToString()) + "%RH");
+                        sb.AppendLine("1." + _AppServer.GetDateTime(markList[0].CreateTime) + " " + _Report.GetStringTemperature(markList[0].Temperature) + " " + (markList[0].Humidity == -1000 ? "--" : markList[0].Humidity.ToString()) + "%RH");
                     }
 
-                    if (lis.Count > 1)
+                    if (markList.Count > 1)
                     {
-                        sb.AppendLine("2." + _AppServer.GetDateTime(lis[1].CreateTime) + " " + _Report.GetStringTemperature(lis[1].Temperature) + " " + (lis[1].Humidity == -1000 ? "--" : lis[1].Humidity.ToString()) + "%RH");
+                        sb.AppendLine("2." + _AppServer.GetDateTime(markList[1].CreateTime) + " " + _Report.GetStringTemperature(markList[1].Temperature) + " " + (markList[1].Humidity == -1000 ? "--" : markList[1].Humidity.ToString()) + "%RH");
                     }
 
-                    if (lis.Count > 2)
+                    if (markList.Count > 2)
                     {
-                        sb.AppendLine("3." + _AppServer.GetDateTime(lis[2].CreateTime) + " " + _Report.GetStringTemperature(lis[2].Temperature) + " " + (lis[2].Humidity == -1000 ? "--" : lis[2].Humidity.ToString()) + "%RH");
+                        sb.AppendLine("3." + _AppServer.GetDateTime(markList[2].CreateTime) + " " + _Report.GetStringTemperature(markList[2].Temperature) + " " + (markList[2].Humidity == -1000 ? "--" : markList[2].Humidity.ToString()) + "%RH");
                     }
 
-                    if (lis.Count > 3)
+                    if (markList.Count > 3)
                     {
-                        sb.AppendLine("4." + _AppServer.GetDateTime(lis[3].CreateTime) + " " + _Report.GetStringTemperature(lis[3].Temperature) + " " + (lis[3].Humidity == -1000 ? "--" : lis[3].Humidity.ToString()) + "%RH");
+                        sb.AppendLine("4." + _AppServer.GetDateTime(markList[3].CreateTime) + " " + _Report.GetStringTemperature(markList[3].Temperature) + " " + (markList[3].Humidity == -1000 ? "--" : markList[3].Humidity.ToString()) + "%RH");
                     }
 
-                    if (lis.Count > 4)
+                    if (markList.Count > 4)
                     {
-                        sb.AppendLine("5." + _AppServer.GetDateTime(lis[4].CreateTime) + " " + _Report.GetStringTemperature(lis[4].Temperature) + " " + (lis[4].Humidity == -1000 ? "--" : lis[4].Humidity.ToString()) + "%RH");
+                        sb.AppendLine("5." + _AppServer.GetDateTime(markList[4].CreateTime) + " " + _Report.GetStringTemperature(markList[4].Temperature) + " " + (markList[4].Humidity == -1000 ? "--" : markList[4].Humidity.ToString()) + "%RH");
                     }
 
-                    if (lis.Count > 5)
+                    if (markList.Count > 5)
                     {
-                        sb.AppendLine("6." + _AppServer.GetDateTime(lis[5].CreateTime) + " " + _Report.GetStringTemperature(lis[5].Temperature) + " " + (lis[5].Humidity == -1000 ? "--" : lis[5].Humidity.ToString()) + "%RH");
+                        sb.AppendLine("6." + _AppServer.GetDateTime(markList[5].CreateTime) + " " + _Report.GetStringTemperature(markList[5].Temperature) + " " + (markList[5].Humidity == -1000 ? "--" : markList[5].Humidity.ToString()) + "%RH");
                     }
 
                 }
@@ -388,9 +388,9 @@ namespace TempManage.Engine.Report
                     if (_Report.HH != -1000)
                     {
                         string mTime = "00/00/00 00:00:00";
-                        // tmortdas holds the current unbroken run of readings past the threshold;
+                        // currentRun holds the current unbroken run of readings past the threshold;
                         // a reading inside the limit clears it.
-                        List<TerminalData> tmortdas = new List<TerminalData>();
+                        List<TerminalData> currentRun = new List<TerminalData>();
                         int mCount = 0;
                         int mAlarmCount = 0;
                         bool isAlarm = false;
@@ -405,9 +405,9 @@ namespace TempManage.Engine.Report
 
                                     // An empty run means a new excursion has started, so
                                     // mAlarmCount counts separate excursions rather than readings.
-                                    if (tmortdas.Count == 0) mAlarmCount++;
+                                    if (currentRun.Count == 0) mAlarmCount++;
 
-                                    tmortdas.Add(data);
+                                    currentRun.Add(data);
 
                                     // Only the first time the alarm condition is met is recorded;
                                     // later runs do not move mTime.
@@ -421,7 +421,7 @@ namespace TempManage.Engine.Report
                                         {
                                             // A zero delay triggers on the first reading past the
                                             // threshold.
-                                            if ((tmortdas.Count * _Report.LogInterval) >= _Report.HH_DelayTime)
+                                            if ((currentRun.Count * _Report.LogInterval) >= _Report.HH_DelayTime)
                                             {
                                                 isAlarm = true;
                                                 mTime = _AppServer.GetDateTime(data.CreateTime);
@@ -437,7 +437,7 @@ namespace TempManage.Engine.Report
                                         }
                                     }
                                 }
-                                else tmortdas.Clear();
+                                else currentRun.Clear();
                             }
                         }
                         // Here the count column is the number of excursions, and the status comes
@@ -457,7 +457,7 @@ namespace TempManage.Engine.Report
                     if (_Report.HT != -1000)
                     {
                         string mTime = "00/00/00 00:00:00";
-                        List<TerminalData> tmortdas = new List<TerminalData>();
+                        List<TerminalData> currentRun = new List<TerminalData>();
                         int mCount = 0;
                         int mAlarmCount = 0;
                         bool isAlarm = false;
@@ -470,15 +470,15 @@ namespace TempManage.Engine.Report
                                 {
                                     mCount++;
 
-                                    if (tmortdas.Count == 0) mAlarmCount++;
+                                    if (currentRun.Count == 0) mAlarmCount++;
 
-                                    tmortdas.Add(data);
+                                    currentRun.Add(data);
 
                                     if (!isAlarm)
                                     {
                                         if (_Report.HT_AlarmType == 0)
                                         {
-                                            if ((tmortdas.Count * _Report.LogInterval) >= _Report.HT_DelayTime)
+                                            if ((currentRun.Count * _Report.LogInterval) >= _Report.HT_DelayTime)
                                             {
                                                 isAlarm = true;
                                                 mTime = _AppServer.GetDateTime(data.CreateTime);
@@ -494,7 +494,7 @@ namespace TempManage.Engine.Report
                                         }
                                     }
                                 }
-                                else tmortdas.Clear();
+                                else currentRun.Clear();
                             }
                         }
                         // This branch prints H2 before H1, a different order from TempU03.
@@ -512,7 +512,7 @@ namespace TempManage.Engine.Report
                     if (_Report.LT != -1000)
                     {
                         string mTime = "00/00/00 00:00:00";
-                        List<TerminalData> tmortdas = new List<TerminalData>();
+                        List<TerminalData> currentRun = new List<TerminalData>();
                         int mCount = 0;
                         int mAlarmCount = 0;
                         bool isAlarm = false;
@@ -525,15 +525,15 @@ namespace TempManage.Engine.Report
                                 {
                                     mCount++;
 
-                                    if (tmortdas.Count == 0) mAlarmCount++;
+                                    if (currentRun.Count == 0) mAlarmCount++;
 
-                                    tmortdas.Add(data);
+                                    currentRun.Add(data);
 
                                     if (!isAlarm)
                                     {
                                         if (_Report.LT_AlarmType == 0)
                                         {
-                                            if ((tmortdas.Count * _Report.LogInterval) >= _Report.LT_DelayTime)
+                                            if ((currentRun.Count * _Report.LogInterval) >= _Report.LT_DelayTime)
                                             {
                                                 isAlarm = true;
                                                 mTime = _AppServer.GetDateTime(data.CreateTime);
@@ -549,7 +549,7 @@ namespace TempManage.Engine.Report
                                         }
                                     }
                                 }
-                                else tmortdas.Clear();
+                                else currentRun.Clear();
                             }
                         }
                         sb.AppendLine("L1:" + Resources.l_225 + " "
@@ -567,7 +567,7 @@ namespace TempManage.Engine.Report
                     if (_Report.LH != -1000)
                     {
                         string mTime = "00/00/00 00:00:00";
-                        List<TerminalData> tmortdas = new List<TerminalData>();
+                        List<TerminalData> currentRun = new List<TerminalData>();
                         int mCount = 0;
                         int mAlarmCount = 0;
                         bool isAlarm = false;
@@ -580,15 +580,15 @@ namespace TempManage.Engine.Report
                                 {
                                     mCount++;
 
-                                    if (tmortdas.Count == 0) mAlarmCount++;
+                                    if (currentRun.Count == 0) mAlarmCount++;
 
-                                    tmortdas.Add(data);
+                                    currentRun.Add(data);
 
                                     if (!isAlarm)
                                     {
                                         if (_Report.LH_AlarmType == 0)
                                         {
-                                            if ((tmortdas.Count * _Report.LogInterval) >= _Report.LH_DelayTime)
+                                            if ((currentRun.Count * _Report.LogInterval) >= _Report.LH_DelayTime)
                                             {
                                                 isAlarm = true;
                                                 mTime = _AppServer.GetDateTime(data.CreateTime);
@@ -604,7 +604,7 @@ namespace TempManage.Engine.Report
                                         }
                                     }
                                 }
-                                else tmortdas.Clear();
+                                else currentRun.Clear();
                             }
                         }
                         sb.AppendLine("L2:" + Resources.l_225 + " "
@@ -640,18 +640,18 @@ namespace TempManage.Engine.Report
                     sb.AppendLine("");
                 }
 
-                byte[] AppendBym = null;
+                byte[] fileBytes = null;
                 // Japanese output is encoded as Shift_JIS; every other language is written as
                 // UTF-8 with no byte-order mark.
                 if (AppServer.AppLanguage == "ja")
-                    AppendBym = Encoding.GetEncoding("shift_jis").GetBytes(sb.ToString());
-                else AppendBym = Encoding.UTF8.GetBytes(sb.ToString());
+                    fileBytes = Encoding.GetEncoding("shift_jis").GetBytes(sb.ToString());
+                else fileBytes = Encoding.UTF8.GetBytes(sb.ToString());
 
                 // FileMode.Create replaces an existing file. A missing OutPut folder throws, which
                 // ends up as the null return.
                 using (FileStream Fs = new FileStream(FilePath, FileMode.Create))
                 {
-                    Fs.Write(AppendBym, 0, AppendBym.Length);
+                    Fs.Write(fileBytes, 0, fileBytes.Length);
                 }
 
                 // outFilePath is set only after a successful write, so a failed run keeps the

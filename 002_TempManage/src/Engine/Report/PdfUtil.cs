@@ -33,7 +33,7 @@ namespace TempManage.Engine.Report
         //报告数据显示的温度单位
         public string TemperatureUnit = "°C";
         //pdf分页数
-        public int Pdf_PageSize = 1;
+        public int Pdf_PageCount = 1;
         //用于打印的温湿度数据
         public List<TerminalData>[] TerminalDatas = null;
         //输出的文件路径
@@ -91,11 +91,11 @@ namespace TempManage.Engine.Report
                     // Pdf_Column_Size readings (96 * 5 = 480). For 1000 readings: 1000 / 480 = 2
                     // remainder 40, so 2 + 2 = 4 pages, one summary and three data pages. For
                     // exactly 960 readings the remainder is 0, so 960 / 480 + 1 = 3 pages.
-                    Pdf_PageSize = report.DataCount % (Pdf_Row_Size * Pdf_Column_Size) > 0 ? report.DataCount / (Pdf_Row_Size * Pdf_Column_Size) + 2 :
+                    Pdf_PageCount = report.DataCount % (Pdf_Row_Size * Pdf_Column_Size) > 0 ? report.DataCount / (Pdf_Row_Size * Pdf_Column_Size) + 2 :
                                    report.DataCount / (Pdf_Row_Size * Pdf_Column_Size) + 1;
                     // One chunk per data page, so the array length is the page count minus the
                     // summary page.
-                    this.TerminalDatas = new List<TerminalData>[this.Pdf_PageSize - 1];
+                    this.TerminalDatas = new List<TerminalData>[this.Pdf_PageCount - 1];
                     for (int i = 0; i < this.TerminalDatas.Length; i++)
                     {
                         int begin = Pdf_Row_Size * Pdf_Column_Size * i;
@@ -115,11 +115,11 @@ namespace TempManage.Engine.Report
                     this.TemperatureUnit = this.TemperatureUnit.Replace("℃", "°C").Replace("℉", "°F");
                 }
                 // The summary runs first because it may set Report.Status, and it uses
-                // Pdf_PageSize for its "1/N" index.
-                MemoryStream m = GeneratePDF_Summary();
+                // Pdf_PageCount for its "1/N" index.
+                MemoryStream summaryPdf = GeneratePDF_Summary();
                 MemoryStream[] ds = null;
                 // Data pages are built only when the list is enabled. With no readings
-                // TerminalDatas stays null and Pdf_PageSize keeps its last value. A report whose
+                // TerminalDatas stays null and Pdf_PageCount keeps its last value. A report whose
                 // data pages fail is not written.
                 if (this._Setting.IsShowDataList)
                     ds = GeneratePDF_Data();
@@ -149,7 +149,7 @@ namespace TempManage.Engine.Report
                 document.Open();
                 //创建一个pdfReader对象
                 iTextSharp.text.pdf.PdfReader pdfReader =
-                                    new iTextSharp.text.pdf.PdfReader(m.ToArray());
+                                    new iTextSharp.text.pdf.PdfReader(summaryPdf.ToArray());
                 //re:新建一页
                 document.NewPage();
                  //re:往文档加入一个pdfReader对象
@@ -233,13 +233,13 @@ namespace TempManage.Engine.Report
                         formFields.GetFieldPositions("ImageLogo_af_image")[0].position;
                     float x = rectangle.Left;
                     float y = rectangle.Bottom;
-                    iTextSharp.text.Image gif =
+                    iTextSharp.text.Image image =
                         iTextSharp.text.Image.GetInstance(this.PdfLogo);
                     iTextSharp.text.pdf.PdfContentByte over =
                         stamp.GetOverContent(pageNo);
-                    gif.ScaleToFit(rectangle.Width, rectangle.Height);
-                    gif.SetAbsolutePosition(x, y);
-                    over.AddImage(gif);
+                    image.ScaleToFit(rectangle.Width, rectangle.Height);
+                    image.SetAbsolutePosition(x, y);
+                    over.AddImage(image);
                 }
                 if (this.PdfChart != null && File.Exists(this.PdfChart))
                 {
@@ -248,11 +248,11 @@ namespace TempManage.Engine.Report
                         formFields.GetFieldPositions("ImageChart_af_image")[0].position;
                     float x = rectangle.Left;
                     float y = rectangle.Bottom;
-                    iTextSharp.text.Image gif = iTextSharp.text.Image.GetInstance(this.PdfChart);
+                    iTextSharp.text.Image image = iTextSharp.text.Image.GetInstance(this.PdfChart);
                     iTextSharp.text.pdf.PdfContentByte over = stamp.GetOverContent(pageNo);
-                    gif.ScaleToFit(rectangle.Width, rectangle.Height);
-                    gif.SetAbsolutePosition(x, y);
-                    over.AddImage(gif);
+                    image.ScaleToFit(rectangle.Width, rectangle.Height);
+                    image.SetAbsolutePosition(x, y);
+                    over.AddImage(image);
                 }
                 #endregion
                 //输入需要的数据
@@ -403,19 +403,6 @@ namespace TempManage.Engine.Report
                     formFields.SetField("txtMark1", "N/A");
                 }
                 //Alarm section record
-                iTextSharp.text.pdf.BaseFont baseFont =
-                    iTextSharp.text.pdf.BaseFont.CreateFont(Directory.GetCurrentDirectory()
-                    + "\\Resources\\Fonts\\simhei.ttf",
-                    iTextSharp.text.pdf.BaseFont.IDENTITY_H,
-                    iTextSharp.text.pdf.BaseFont.NOT_EMBEDDED);
-                iTextSharp.text.Font blackFont =
-                    new iTextSharp.text.Font(
-                        baseFont, 7.3f, iTextSharp.text.Font.NORMAL,
-                        iTextSharp.text.BaseColor.BLACK);
-                iTextSharp.text.Font redFont =
-                   new iTextSharp.text.Font(
-                       baseFont, 7.3f, iTextSharp.text.Font.NORMAL,
-                       iTextSharp.text.BaseColor.RED);
                 // Each device type maps its limits to different alarm rows: here HT/LT/HH/LH fill
                 // rows 1 to 4, TempU04 uses rows 2 and 3 for temperature only, and other devices
                 // put HH in row 1 as H2.
@@ -432,7 +419,7 @@ namespace TempManage.Engine.Report
                              "  --");
                         //时间点初始化为0
                         formFields.SetField("txtAlarmFirstPointTime1", "00/00/00 00:00:00");
-                        int num = 0;
+                        int overLimitCount = 0;
                         for (int i = 0; i < this._Report.DataCount; i++)
                         {
                             TerminalData td = this._Report.Datas[i];
@@ -443,9 +430,9 @@ namespace TempManage.Engine.Report
                                     // For these devices the first out-of-limit reading sets the
                                     // first-point time, and every out-of-limit reading adds to the
                                     // count, with no delay check.
-                                    if (num == 0)
+                                    if (overLimitCount == 0)
                                         formFields.SetField("txtAlarmFirstPointTime1", _AppServer.GetDateTime(td.CreateTime));
-                                    ++num;
+                                    ++overLimitCount;
                                 }
                             }
                         }
@@ -453,10 +440,10 @@ namespace TempManage.Engine.Report
                         // out-of-limit readings as the span. Three readings at a 60 s interval
                         // give 120 s; none gives zero.
                         formFields.SetField("txtAlarmTimeOfViolations1",
-                            num > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (num - 1)))
+                            overLimitCount > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (overLimitCount - 1)))
                             : _AppServer.GetTimeSpan(TimeSpan.FromSeconds(0)));
-                        formFields.SetField("txtAlarmNoOfViolations1", num.ToString());
-                        if (num > 0)
+                        formFields.SetField("txtAlarmNoOfViolations1", overLimitCount.ToString());
+                        if (overLimitCount > 0)
                         {
                             // Status stays 1 once any limit check trips. The alarm image, the
                             // txtAlarm text and the colour of later pages all read it, so these
@@ -481,7 +468,7 @@ namespace TempManage.Engine.Report
                              "  --");
                         //时间点初始化为0
                         formFields.SetField("txtAlarmFirstPointTime2", "00/00/00 00:00:00");
-                        int num = 0;
+                        int overLimitCount = 0;
                         for (int i = 0; i < this._Report.DataCount; i++)
                         {
                             TerminalData td = this._Report.Datas[i];
@@ -489,17 +476,17 @@ namespace TempManage.Engine.Report
                             {
                                 if (td.Temperature < this._Report.LT)
                                 {
-                                    if (num == 0)
+                                    if (overLimitCount == 0)
                                         formFields.SetField("txtAlarmFirstPointTime2", _AppServer.GetDateTime(td.CreateTime));
-                                    ++num;
+                                    ++overLimitCount;
                                 }
                             }
                         }
                         formFields.SetField("txtAlarmTimeOfViolations2",
-                            num > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (num - 1)))
+                            overLimitCount > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (overLimitCount - 1)))
                             : _AppServer.GetTimeSpan(TimeSpan.FromSeconds(0)));
-                        formFields.SetField("txtAlarmNoOfViolations2", num.ToString());
-                        if (num > 0)
+                        formFields.SetField("txtAlarmNoOfViolations2", overLimitCount.ToString());
+                        if (overLimitCount > 0)
                         {
                             this._Report.Status = 1;
                             formFields.SetField("txtAlarmStatus22", Properties.Resources.l_226);
@@ -518,7 +505,7 @@ namespace TempManage.Engine.Report
                              "  --");
                         //时间点初始化为0
                         formFields.SetField("txtAlarmFirstPointTime3", "00/00/00 00:00:00");
-                        int num = 0;
+                        int overLimitCount = 0;
                         for (int i = 0; i < this._Report.DataCount; i++)
                         {
                             TerminalData td = this._Report.Datas[i];
@@ -526,17 +513,17 @@ namespace TempManage.Engine.Report
                             {
                                 if (td.Humidity > this._Report.HH)
                                 {
-                                    if (num == 0)
+                                    if (overLimitCount == 0)
                                         formFields.SetField("txtAlarmFirstPointTime3", _AppServer.GetDateTime(td.CreateTime));
-                                    ++num;
+                                    ++overLimitCount;
                                 }
                             }
                         }
                         formFields.SetField("txtAlarmTimeOfViolations3",
-                            num > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (num - 1)))
+                            overLimitCount > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (overLimitCount - 1)))
                             : _AppServer.GetTimeSpan(TimeSpan.FromSeconds(0)));
-                        formFields.SetField("txtAlarmNoOfViolations3", num.ToString());
-                        if (num > 0)
+                        formFields.SetField("txtAlarmNoOfViolations3", overLimitCount.ToString());
+                        if (overLimitCount > 0)
                         {
                             this._Report.Status = 1;
                             formFields.SetField("txtAlarmStatus33", Properties.Resources.l_226);
@@ -555,7 +542,7 @@ namespace TempManage.Engine.Report
                              "  --");
                         //时间点初始化为0
                         formFields.SetField("txtAlarmFirstPointTime4", "00/00/00 00:00:00");
-                        int num = 0;
+                        int overLimitCount = 0;
                         for (int i = 0; i < this._Report.DataCount; i++)
                         {
                             TerminalData td = this._Report.Datas[i];
@@ -563,17 +550,17 @@ namespace TempManage.Engine.Report
                             {
                                 if (td.Humidity < this._Report.LH)
                                 {
-                                    if (num == 0)
+                                    if (overLimitCount == 0)
                                         formFields.SetField("txtAlarmFirstPointTime4", _AppServer.GetDateTime(td.CreateTime));
-                                    ++num;
+                                    ++overLimitCount;
                                 }
                             }
                         }
                         formFields.SetField("txtAlarmTimeOfViolations4",
-                            num > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (num - 1)))
+                            overLimitCount > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (overLimitCount - 1)))
                             : _AppServer.GetTimeSpan(TimeSpan.FromSeconds(0)));
-                        formFields.SetField("txtAlarmNoOfViolations4", num.ToString());
-                        if (num > 0)
+                        formFields.SetField("txtAlarmNoOfViolations4", overLimitCount.ToString());
+                        if (overLimitCount > 0)
                         {
                             this._Report.Status = 1;
                             formFields.SetField("txtAlarmStatus44", Properties.Resources.l_226);
@@ -596,7 +583,7 @@ namespace TempManage.Engine.Report
                              "  --");
                         //时间点初始化为0
                         formFields.SetField("txtAlarmFirstPointTime2", "00/00/00 00:00:00");
-                        int num = 0;
+                        int overLimitCount = 0;
                         for (int i = 0; i < this._Report.DataCount; i++)
                         {
                             TerminalData td = this._Report.Datas[i];
@@ -604,17 +591,17 @@ namespace TempManage.Engine.Report
                             {
                                 if (td.Temperature > this._Report.HT)
                                 {
-                                    if (num == 0)
+                                    if (overLimitCount == 0)
                                         formFields.SetField("txtAlarmFirstPointTime2", _AppServer.GetDateTime(td.CreateTime));
-                                    ++num;
+                                    ++overLimitCount;
                                 }
                             }
                         }
                         formFields.SetField("txtAlarmTimeOfViolations2",
-                            num > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (num - 1)))
+                            overLimitCount > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (overLimitCount - 1)))
                             : _AppServer.GetTimeSpan(TimeSpan.FromSeconds(0)));
-                        formFields.SetField("txtAlarmNoOfViolations2", num.ToString());
-                        if (num > 0)
+                        formFields.SetField("txtAlarmNoOfViolations2", overLimitCount.ToString());
+                        if (overLimitCount > 0)
                         {
                             this._Report.Status = 1;
                             formFields.SetField("txtAlarmStatus22", Properties.Resources.l_226);
@@ -634,7 +621,7 @@ namespace TempManage.Engine.Report
                              "  --");
                         //时间点初始化为0
                         formFields.SetField("txtAlarmFirstPointTime3", "00/00/00 00:00:00");
-                        int num = 0;
+                        int overLimitCount = 0;
                         for (int i = 0; i < this._Report.DataCount; i++)
                         {
                             TerminalData td = this._Report.Datas[i];
@@ -642,17 +629,17 @@ namespace TempManage.Engine.Report
                             {
                                 if (td.Temperature < this._Report.LT)
                                 {
-                                    if (num == 0)
+                                    if (overLimitCount == 0)
                                         formFields.SetField("txtAlarmFirstPointTime3", _AppServer.GetDateTime(td.CreateTime));
-                                    ++num;
+                                    ++overLimitCount;
                                 }
                             }
                         }
                         formFields.SetField("txtAlarmTimeOfViolations3",
-                            num > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (num - 1)))
+                            overLimitCount > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (overLimitCount - 1)))
                             : _AppServer.GetTimeSpan(TimeSpan.FromSeconds(0)));
-                        formFields.SetField("txtAlarmNoOfViolations3", num.ToString());
-                        if (num > 0)
+                        formFields.SetField("txtAlarmNoOfViolations3", overLimitCount.ToString());
+                        if (overLimitCount > 0)
                         {
                             this._Report.Status = 1;
                             formFields.SetField("txtAlarmStatus33", Properties.Resources.l_226);
@@ -678,11 +665,11 @@ namespace TempManage.Engine.Report
                         //时间点初始化为0
                         formFields.SetField("txtAlarmFirstPointTime2", "00/00/00 00:00:00");
                         List<TerminalData> tdList = new List<TerminalData>();
-                        int num = 0;
-                        int sum = 0;
+                        int overLimitCount = 0;
+                        int excursionCount = 0;
                         // Once set, the first-point time stays fixed at the reading where the
-                        // delay was first met; later readings only add to num and sum.
-                        bool flag = false;
+                        // delay was first met; later readings only add to overLimitCount and excursionCount.
+                        bool alarmTriggered = false;
                         for (int i = 0; i < this._Report.DataCount; i++)
                         {
 
@@ -691,14 +678,14 @@ namespace TempManage.Engine.Report
                             {
                                 if (td.Temperature > this._Report.HT)
                                 {
-                                    num++;
-                                    // A run starts when the list is empty, so sum counts separate
+                                    overLimitCount++;
+                                    // A run starts when the list is empty, so excursionCount counts separate
                                     // out-of-limit runs, not readings. That run count is what
                                     // fills the number of violations for these devices.
                                     if (tdList.Count == 0)
-                                        sum++;
+                                        excursionCount++;
                                     tdList.Add(td);
-                                    if (!flag)
+                                    if (!alarmTriggered)
                                     {
                                         //计算报警连续算法
                                         if (this._Report.HT_AlarmType == 0)
@@ -710,7 +697,7 @@ namespace TempManage.Engine.Report
                                             // in-range reading clears the run.
                                             if (tdList.Count * this._Report.LogInterval >= this._Report.HT_DelayTime)
                                             {
-                                                flag = true;
+                                                alarmTriggered = true;
                                                 formFields.SetField("txtAlarmFirstPointTime2", _AppServer.GetDateTime(td.CreateTime));
                                             }
                                         }
@@ -720,9 +707,9 @@ namespace TempManage.Engine.Report
                                             // readings counts, runs or not. With a 60 s interval
                                             // and a 300 s delay, any five readings over the limit
                                             // trigger the alarm.
-                                            if (num * this._Report.LogInterval >= this._Report.HT_DelayTime)
+                                            if (overLimitCount * this._Report.LogInterval >= this._Report.HT_DelayTime)
                                             {
-                                                flag = true;
+                                                alarmTriggered = true;
                                                 formFields.SetField("txtAlarmFirstPointTime2", _AppServer.GetDateTime(td.CreateTime));
                                             }
                                         }
@@ -734,10 +721,10 @@ namespace TempManage.Engine.Report
                             }
                         }
                         formFields.SetField("txtAlarmTimeOfViolations2",
-                            num > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (num - 1)))
+                            overLimitCount > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (overLimitCount - 1)))
                             : _AppServer.GetTimeSpan(TimeSpan.FromSeconds(0)));
-                        formFields.SetField("txtAlarmNoOfViolations2", sum.ToString());
-                        if (flag)
+                        formFields.SetField("txtAlarmNoOfViolations2", excursionCount.ToString());
+                        if (alarmTriggered)
                         {
                             this._Report.Status = 1;
                             formFields.SetField("txtAlarmStatus22", Properties.Resources.l_226);
@@ -759,9 +746,9 @@ namespace TempManage.Engine.Report
                         //时间点初始化为0
                         formFields.SetField("txtAlarmFirstPointTime3", "00/00/00 00:00:00");
                         List<TerminalData> tdList = new List<TerminalData>();
-                        int num = 0;
-                        int sum = 0;
-                        bool flag = false;
+                        int overLimitCount = 0;
+                        int excursionCount = 0;
+                        bool alarmTriggered = false;
                         for (int i = 0; i < this._Report.DataCount; i++)
                         {
                             TerminalData td = this._Report.Datas[i];
@@ -769,26 +756,26 @@ namespace TempManage.Engine.Report
                             {
                                 if (td.Temperature < this._Report.LT)
                                 {
-                                    num++;
+                                    overLimitCount++;
                                     if (tdList.Count == 0)
-                                        sum++;
+                                        excursionCount++;
                                     tdList.Add(td);
-                                    if (!flag)
+                                    if (!alarmTriggered)
                                     {
                                         //计算报警连续算法
                                         if (this._Report.LT_AlarmType == 0)
                                         {
                                             if (tdList.Count * this._Report.LogInterval >= this._Report.LT_DelayTime)
                                             {
-                                                flag = true;
+                                                alarmTriggered = true;
                                                 formFields.SetField("txtAlarmFirstPointTime3", _AppServer.GetDateTime(td.CreateTime));
                                             }
                                         }
                                         else
                                         {
-                                            if (num * this._Report.LogInterval >= this._Report.LT_DelayTime)
+                                            if (overLimitCount * this._Report.LogInterval >= this._Report.LT_DelayTime)
                                             {
-                                                flag = true;
+                                                alarmTriggered = true;
                                                 formFields.SetField("txtAlarmFirstPointTime3", _AppServer.GetDateTime(td.CreateTime));
                                             }
                                         }
@@ -799,10 +786,10 @@ namespace TempManage.Engine.Report
                             }
                         }
                         formFields.SetField("txtAlarmTimeOfViolations3",
-                            num > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (num - 1)))
+                            overLimitCount > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (overLimitCount - 1)))
                             : _AppServer.GetTimeSpan(TimeSpan.FromSeconds(0)));
-                        formFields.SetField("txtAlarmNoOfViolations3", sum.ToString());
-                        if (flag)
+                        formFields.SetField("txtAlarmNoOfViolations3", excursionCount.ToString());
+                        if (alarmTriggered)
                         {
                             this._Report.Status = 1;
                             formFields.SetField("txtAlarmStatus33", Properties.Resources.l_226);
@@ -824,9 +811,9 @@ namespace TempManage.Engine.Report
                         //时间点初始化为0
                         formFields.SetField("txtAlarmFirstPointTime1", "00/00/00 00:00:00");
                         List<TerminalData> tdList = new List<TerminalData>();
-                        int num = 0;
-                        int sum = 0;
-                        bool flag = false;
+                        int overLimitCount = 0;
+                        int excursionCount = 0;
+                        bool alarmTriggered = false;
                         // In this branch the second limit pair is checked against temperature too,
                         // the same way as the data-page colouring below.
                         for (int i = 0; i < this._Report.DataCount; i++)
@@ -836,26 +823,26 @@ namespace TempManage.Engine.Report
                             {
                                 if (td.Temperature > this._Report.HH)
                                 {
-                                    num++;
+                                    overLimitCount++;
                                     if (tdList.Count == 0)
-                                        sum++;
+                                        excursionCount++;
                                     tdList.Add(td);
-                                    if (!flag)
+                                    if (!alarmTriggered)
                                     {
                                         //计算报警连续算法
                                         if (this._Report.HH_AlarmType == 0)
                                         {
                                             if (tdList.Count * this._Report.LogInterval >= this._Report.HH_DelayTime)
                                             {
-                                                flag = true;
+                                                alarmTriggered = true;
                                                 formFields.SetField("txtAlarmFirstPointTime1", _AppServer.GetDateTime(td.CreateTime));
                                             }
                                         }
                                         else
                                         {
-                                            if (num * this._Report.LogInterval >= this._Report.HH_DelayTime)
+                                            if (overLimitCount * this._Report.LogInterval >= this._Report.HH_DelayTime)
                                             {
-                                                flag = true;
+                                                alarmTriggered = true;
                                                 formFields.SetField("txtAlarmFirstPointTime1", _AppServer.GetDateTime(td.CreateTime));
                                             }
                                         }
@@ -866,10 +853,10 @@ namespace TempManage.Engine.Report
                             }
                         }
                         formFields.SetField("txtAlarmTimeOfViolations1",
-                            num > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (num - 1)))
+                            overLimitCount > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (overLimitCount - 1)))
                             : _AppServer.GetTimeSpan(TimeSpan.FromSeconds(0)));
-                        formFields.SetField("txtAlarmNoOfViolations1", sum.ToString());
-                        if (flag)
+                        formFields.SetField("txtAlarmNoOfViolations1", excursionCount.ToString());
+                        if (alarmTriggered)
                         {
                             this._Report.Status = 1;
                             formFields.SetField("txtAlarmStatus11", Properties.Resources.l_226);
@@ -891,9 +878,9 @@ namespace TempManage.Engine.Report
                         //时间点初始化为0
                         formFields.SetField("txtAlarmFirstPointTime4", "00/00/00 00:00:00");
                         List<TerminalData> tdList = new List<TerminalData>();
-                        int num = 0;
-                        int sum = 0;
-                        bool flag = false;
+                        int overLimitCount = 0;
+                        int excursionCount = 0;
+                        bool alarmTriggered = false;
                         for (int i = 0; i < this._Report.DataCount; i++)
                         {
                             TerminalData td = this._Report.Datas[i];
@@ -901,26 +888,26 @@ namespace TempManage.Engine.Report
                             {
                                 if (td.Temperature < this._Report.LH)
                                 {
-                                    num++;
+                                    overLimitCount++;
                                     if (tdList.Count == 0)
-                                        sum++;
+                                        excursionCount++;
                                     tdList.Add(td);
-                                    if (!flag)
+                                    if (!alarmTriggered)
                                     {
                                         //计算报警连续算法
                                         if (this._Report.LH_AlarmType == 0)
                                         {
                                             if (tdList.Count * this._Report.LogInterval >= this._Report.LH_DelayTime)
                                             {
-                                                flag = true;
+                                                alarmTriggered = true;
                                                 formFields.SetField("txtAlarmFirstPointTime4", _AppServer.GetDateTime(td.CreateTime));
                                             }
                                         }
                                         else
                                         {
-                                            if (num * this._Report.LogInterval >= this._Report.LH_DelayTime)
+                                            if (overLimitCount * this._Report.LogInterval >= this._Report.LH_DelayTime)
                                             {
-                                                flag = true;
+                                                alarmTriggered = true;
                                                 formFields.SetField("txtAlarmFirstPointTime4", _AppServer.GetDateTime(td.CreateTime));
                                             }
                                         }
@@ -931,10 +918,10 @@ namespace TempManage.Engine.Report
                             }
                         }
                         formFields.SetField("txtAlarmTimeOfViolations4",
-                            num > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (num - 1)))
+                            overLimitCount > 0 ? _AppServer.GetTimeSpan(TimeSpan.FromSeconds(this._Report.LogInterval * (overLimitCount - 1)))
                             : _AppServer.GetTimeSpan(TimeSpan.FromSeconds(0)));
-                        formFields.SetField("txtAlarmNoOfViolations4", sum.ToString());
-                        if (flag)
+                        formFields.SetField("txtAlarmNoOfViolations4", excursionCount.ToString());
+                        if (alarmTriggered)
                         {
                             this._Report.Status = 1;
                             formFields.SetField("txtAlarmStatus44", Properties.Resources.l_226);
@@ -963,13 +950,13 @@ namespace TempManage.Engine.Report
                         formFields.GetFieldPositions("ImageAlarm_af_image")[0].position;
                     float x = rectangle.Left;
                     float y = rectangle.Bottom;
-                    iTextSharp.text.Image gif =
+                    iTextSharp.text.Image image =
                         iTextSharp.text.Image.GetInstance(alarmImagePath);
                     iTextSharp.text.pdf.PdfContentByte over =
                         stamp.GetOverContent(pageNo);
-                    gif.ScaleToFit(rectangle.Width, rectangle.Height);
-                    gif.SetAbsolutePosition(x, y);
-                    over.AddImage(gif);
+                    image.ScaleToFit(rectangle.Width, rectangle.Height);
+                    image.SetAbsolutePosition(x, y);
+                    over.AddImage(image);
                 }
                 #endregion
                 formFields.SetField("txtAlarm",
@@ -980,7 +967,7 @@ namespace TempManage.Engine.Report
 
                 //设置页码
                 if (this._Setting.IsShowDataList)
-                    formFields.SetField("txtPageIndex", "1/" + Pdf_PageSize);
+                    formFields.SetField("txtPageIndex", "1/" + Pdf_PageCount);
                 else
                     formFields.SetField("txtPageIndex", "1/1");
                 //false为可编辑，true为只读    
@@ -1004,7 +991,7 @@ namespace TempManage.Engine.Report
             {
                 int pageIndex = 2;
                 // One separate PDF per data page, matching the TerminalDatas chunks.
-                MemoryStream[] memorystreams = new MemoryStream[this.Pdf_PageSize - 1];
+                MemoryStream[] memorystreams = new MemoryStream[this.Pdf_PageCount - 1];
                 for (int j = 0; j < memorystreams.Length; j++)
                 {
                     //将pdfform.pdf中的内容写到stamp.pdf。    
@@ -1049,20 +1036,20 @@ namespace TempManage.Engine.Report
                             formFields.GetFieldPositions("ImageLogo_af_image")[0].position;
                         float x = rectangle.Left;
                         float y = rectangle.Bottom;
-                        iTextSharp.text.Image gif =
+                        iTextSharp.text.Image image =
                             iTextSharp.text.Image.GetInstance(this.PdfLogo);
                         iTextSharp.text.pdf.PdfContentByte over =
                             stamp.GetOverContent(pageNo);
-                        gif.ScaleToFit(rectangle.Width, rectangle.Height);
-                        gif.SetAbsolutePosition(x, y);
-                        over.AddImage(gif);
+                        image.ScaleToFit(rectangle.Width, rectangle.Height);
+                        image.SetAbsolutePosition(x, y);
+                        over.AddImage(image);
                     }
                     #endregion
                     //输入需要的数据
                     formFields.SetField("txtWebUrl2",
                         _AppServer.AppSetting.WebUrl);
                     //设置页码
-                    formFields.SetField("txtPageIndex2", pageIndex + "/" + Pdf_PageSize);
+                    formFields.SetField("txtPageIndex2", pageIndex + "/" + Pdf_PageCount);
                     //设置单位
                     formFields.SetField("txtT1", "  " + this.TemperatureUnit + "   %RH");
                     formFields.SetField("txtT2", "  " + this.TemperatureUnit + "   %RH");
@@ -1074,10 +1061,10 @@ namespace TempManage.Engine.Report
                     // A page's chunk is split into columns of Pdf_Row_Size readings each, rounded
                     // up. A 40-reading chunk fills one column; a full 480-reading chunk fills all
                     // five, txtList1 to txtList5.
-                    int Rows = dataList.Count / Pdf_Row_Size;
+                    int columnCount = dataList.Count / Pdf_Row_Size;
                     if (dataList.Count % Pdf_Row_Size > 0)
-                        Rows++;
-                    for (int i = 0; i < Rows; i++)
+                        columnCount++;
+                    for (int i = 0; i < columnCount; i++)
                     {
                         // Column fields are numbered from 1, so the template must define txtList1
                         // up to txtList{Pdf_Column_Size}.
@@ -1123,8 +1110,6 @@ namespace TempManage.Engine.Report
                 iTextSharp.text.Rectangle rectangle = form.GetFieldPositions(key)[0].position;
                 //使用table
                 iTextSharp.text.pdf.PdfPTable table = new iTextSharp.text.pdf.PdfPTable(1);
-                //间距
-                float m_iWidthTableV = rectangle.Right - rectangle.Left - 1;
                 //设置宽度
                 //设置绝对宽度
                 table.SetTotalWidth(new float[] { rectangle.Width });
@@ -1162,21 +1147,20 @@ namespace TempManage.Engine.Report
                 for (int j = 0; j < dataList.Count; j++)
                 {
                     TerminalData td = dataList[j];
-                    String Temp = _AppServer.GetDateTime(td.CreateTime) + " ";
+                    String rowText = _AppServer.GetDateTime(td.CreateTime) + " ";
                     // The unit is stripped since the column header already shows it.
-                    Temp += _Report.GetStringTemperature(td.Temperature)
+                    rowText += _Report.GetStringTemperature(td.Temperature)
                                     .Replace(this._Report.GetTemperatureUnit(), "") + "  ";
-                    String[] strs = _Report.GetTemperature(td.Temperature).ToString().Split('.');
-                    Temp += (td.Humidity == -1000 ? "--" : td.Humidity.ToString());
-                    iTextSharp.text.Paragraph pRegulation = null;
+                    rowText += (td.Humidity == -1000 ? "--" : td.Humidity.ToString());
+                    iTextSharp.text.Paragraph paragraph = null;
 
                     // Marked readings are green whatever their alarm state.
                     if (td.Mark == 1)
-                        pRegulation = new iTextSharp.text.Paragraph(Temp,
+                        paragraph = new iTextSharp.text.Paragraph(rowText,
                                      greenFont);
                     else
                     {
-                        bool isLow2 = false;
+                        bool isBelowLowLimit = false;
                         if (_Report.DType == DeviceType.TempU03)
                         {
                             if (td.Temperature != -1000)
@@ -1188,7 +1172,7 @@ namespace TempManage.Engine.Report
                                 if (_Report.LT != -1000 && td.Temperature < _Report.LT)
                                 {
                                     td.Alarm = 1;
-                                    isLow2 = true;
+                                    isBelowLowLimit = true;
                                 }
                             }
                             if (td.Humidity != -1000)
@@ -1198,7 +1182,7 @@ namespace TempManage.Engine.Report
                                 if (_Report.LH != -1000 && td.Humidity < _Report.LH)
                                 {
                                     td.Alarm = 1;
-                                    isLow2 = true;
+                                    isBelowLowLimit = true;
                                 }
                             }
                         }
@@ -1211,7 +1195,7 @@ namespace TempManage.Engine.Report
                                 if (_Report.LT != -1000 && td.Temperature < _Report.LT)
                                 {
                                     td.Alarm = 1;
-                                    isLow2 = true;
+                                    isBelowLowLimit = true;
                                 }
                             }
                         }
@@ -1224,34 +1208,34 @@ namespace TempManage.Engine.Report
                                 if (_Report.LT != -1000 && td.Temperature < _Report.LT)
                                 {
                                     td.Alarm = 1;
-                                    isLow2 = true;
+                                    isBelowLowLimit = true;
                                 }
                                 if (_Report.HH != -1000 && td.Temperature > _Report.HH)
                                     td.Alarm = 1;
                                 if (_Report.LH != -1000 && td.Temperature < _Report.LH)
                                 {
                                     td.Alarm = 1;
-                                    isLow2 = true;
+                                    isBelowLowLimit = true;
                                 }
                             }
                         }
                         if (td.Alarm == 1)
                         {
                             // Below a lower limit is blue, above an upper limit red; if both trip,
-                            // blue wins because isLow2 is checked first.
-                            if (isLow2)
-                                pRegulation = new iTextSharp.text.Paragraph(Temp,
+                            // blue wins because isBelowLowLimit is checked first.
+                            if (isBelowLowLimit)
+                                paragraph = new iTextSharp.text.Paragraph(rowText,
                                     blueFont);
                             else
-                                pRegulation = new iTextSharp.text.Paragraph(Temp,
+                                paragraph = new iTextSharp.text.Paragraph(rowText,
                                     redFont);
                         }
                         else
-                            pRegulation = new iTextSharp.text.Paragraph(Temp,
+                            paragraph = new iTextSharp.text.Paragraph(rowText,
                                     blackFont);
                     }
                     iTextSharp.text.pdf.PdfPCell cell =
-                              new iTextSharp.text.pdf.PdfPCell(pRegulation);
+                              new iTextSharp.text.pdf.PdfPCell(paragraph);
                     //无边框
                     cell.BorderWidth = 0;
                     //垂直居中
@@ -1298,11 +1282,9 @@ namespace TempManage.Engine.Report
                 iTextSharp.text.pdf.PdfContentByte over = stamp.GetOverContent(pageNo);
 
                 iTextSharp.text.pdf.ColumnText ct = new iTextSharp.text.pdf.ColumnText(over);
-                iTextSharp.text.Rectangle rect = new iTextSharp.text.Rectangle(left, bottom, right, top);
-                ct.SetSimpleColumn(rect);
+                ct.SetSimpleColumn(new iTextSharp.text.Rectangle(left, bottom, right, top));
 
-                iTextSharp.text.Paragraph p = new iTextSharp.text.Paragraph(text, font);
-                ct.AddElement(p);
+                ct.AddElement(new iTextSharp.text.Paragraph(text, font));
                 ct.Go();
             }
             catch (Exception)

@@ -247,33 +247,27 @@ namespace TempManage.Engine.Report
                 // not drawn.
                 if (markTimes.Count > 0)
                 {
-                    var Mark1line = new LineAnnotation() { X = DateTimeAxis.ToDouble(markTimes[0]), YAxisKey = "Temp", Text = "1", Type = LineAnnotationType.Vertical, Color = OxyColor.FromRgb(0, 128, 0), TextOrientation = AnnotationTextOrientation.Horizontal, TextHorizontalAlignment = OxyPlot.HorizontalAlignment.Left, StrokeThickness = 3.0, LineStyle = LineStyle.Solid };
-                    plotModel.Annotations.Add(Mark1line);
+                    plotModel.Annotations.Add(new LineAnnotation() { X = DateTimeAxis.ToDouble(markTimes[0]), YAxisKey = "Temp", Text = "1", Type = LineAnnotationType.Vertical, Color = OxyColor.FromRgb(0, 128, 0), TextOrientation = AnnotationTextOrientation.Horizontal, TextHorizontalAlignment = OxyPlot.HorizontalAlignment.Left, StrokeThickness = 3.0, LineStyle = LineStyle.Solid });
                 }
                 if (markTimes.Count > 1)
                 {
-                    var Mark2line = new LineAnnotation() { X = DateTimeAxis.ToDouble(markTimes[1]), YAxisKey = "Temp", Text = "2", Type = LineAnnotationType.Vertical, Color = OxyColor.FromRgb(0, 128, 0), TextOrientation = AnnotationTextOrientation.Horizontal, TextHorizontalAlignment = OxyPlot.HorizontalAlignment.Left, StrokeThickness = 3.0, LineStyle = LineStyle.Solid };
-                    plotModel.Annotations.Add(Mark2line);
+                    plotModel.Annotations.Add(new LineAnnotation() { X = DateTimeAxis.ToDouble(markTimes[1]), YAxisKey = "Temp", Text = "2", Type = LineAnnotationType.Vertical, Color = OxyColor.FromRgb(0, 128, 0), TextOrientation = AnnotationTextOrientation.Horizontal, TextHorizontalAlignment = OxyPlot.HorizontalAlignment.Left, StrokeThickness = 3.0, LineStyle = LineStyle.Solid });
                 }
                 if (markTimes.Count > 2)
                 {
-                    var Mark3line = new LineAnnotation() { X = DateTimeAxis.ToDouble(markTimes[2]), YAxisKey = "Temp", Text = "3", Type = LineAnnotationType.Vertical, Color = OxyColor.FromRgb(0, 128, 0), TextOrientation = AnnotationTextOrientation.Horizontal, TextHorizontalAlignment = OxyPlot.HorizontalAlignment.Left, StrokeThickness = 3.0, LineStyle = LineStyle.Solid };
-                    plotModel.Annotations.Add(Mark3line);
+                    plotModel.Annotations.Add(new LineAnnotation() { X = DateTimeAxis.ToDouble(markTimes[2]), YAxisKey = "Temp", Text = "3", Type = LineAnnotationType.Vertical, Color = OxyColor.FromRgb(0, 128, 0), TextOrientation = AnnotationTextOrientation.Horizontal, TextHorizontalAlignment = OxyPlot.HorizontalAlignment.Left, StrokeThickness = 3.0, LineStyle = LineStyle.Solid });
                 }
                 if (markTimes.Count > 3)
                 {
-                    var Mark4line = new LineAnnotation() { X = DateTimeAxis.ToDouble(markTimes[3]), YAxisKey = "Temp", Text = "4", Type = LineAnnotationType.Vertical, Color = OxyColor.FromRgb(0, 128, 0), TextOrientation = AnnotationTextOrientation.Horizontal, TextHorizontalAlignment = OxyPlot.HorizontalAlignment.Left, StrokeThickness = 3.0, LineStyle = LineStyle.Solid };
-                    plotModel.Annotations.Add(Mark4line);
+                    plotModel.Annotations.Add(new LineAnnotation() { X = DateTimeAxis.ToDouble(markTimes[3]), YAxisKey = "Temp", Text = "4", Type = LineAnnotationType.Vertical, Color = OxyColor.FromRgb(0, 128, 0), TextOrientation = AnnotationTextOrientation.Horizontal, TextHorizontalAlignment = OxyPlot.HorizontalAlignment.Left, StrokeThickness = 3.0, LineStyle = LineStyle.Solid });
                 }
                 if (markTimes.Count > 4)
                 {
-                    var Mark5line = new LineAnnotation() { X = DateTimeAxis.ToDouble(markTimes[4]), YAxisKey = "Temp", Text = "5", Type = LineAnnotationType.Vertical, Color = OxyColor.FromRgb(0, 128, 0), TextOrientation = AnnotationTextOrientation.Horizontal, TextHorizontalAlignment = OxyPlot.HorizontalAlignment.Left, StrokeThickness = 3.0, LineStyle = LineStyle.Solid };
-                    plotModel.Annotations.Add(Mark5line);
+                    plotModel.Annotations.Add(new LineAnnotation() { X = DateTimeAxis.ToDouble(markTimes[4]), YAxisKey = "Temp", Text = "5", Type = LineAnnotationType.Vertical, Color = OxyColor.FromRgb(0, 128, 0), TextOrientation = AnnotationTextOrientation.Horizontal, TextHorizontalAlignment = OxyPlot.HorizontalAlignment.Left, StrokeThickness = 3.0, LineStyle = LineStyle.Solid });
                 }
                 if (markTimes.Count > 5)
                 {
-                    var Mark6line = new LineAnnotation() { X = DateTimeAxis.ToDouble(markTimes[5]), YAxisKey = "Temp", Text = "6", Type = LineAnnotationType.Vertical, Color = OxyColor.FromRgb(0, 128, 0), TextOrientation = AnnotationTextOrientation.Horizontal, TextHorizontalAlignment = OxyPlot.HorizontalAlignment.Left, StrokeThickness = 3.0, LineStyle = LineStyle.Solid };
-                    plotModel.Annotations.Add(Mark6line);
+                    plotModel.Annotations.Add(new LineAnnotation() { X = DateTimeAxis.ToDouble(markTimes[5]), YAxisKey = "Temp", Text = "6", Type = LineAnnotationType.Vertical, Color = OxyColor.FromRgb(0, 128, 0), TextOrientation = AnnotationTextOrientation.Horizontal, TextHorizontalAlignment = OxyPlot.HorizontalAlignment.Left, StrokeThickness = 3.0, LineStyle = LineStyle.Solid });
                 }
 
                 // The left axis range is built from T_Min and T_Max, widened by the humidity
