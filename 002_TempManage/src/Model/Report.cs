@@ -333,25 +333,19 @@ namespace TempManage.Model
             DataCount = list.Count;
             TotalTime = EndTime - BeginTime;
             // Readings of -1000 are left out; when none remain the result is -1000.
-            double Tmax = list.Where(a => a.Temperature != -1000).Count() > 0 ? list.Where(a => a.Temperature != -1000).OrderByDescending(a => a.Temperature).First().Temperature : -1000;
-            T_Max = Tmax;
-            double Tmin = list.Where(a => a.Temperature != -1000).Count() > 0 ? list.Where(a => a.Temperature != -1000).OrderBy(a => a.Temperature).First().Temperature : -1000;
-            T_Min = Tmin;
+            T_Max = list.Where(a => a.Temperature != -1000).Count() > 0 ? list.Where(a => a.Temperature != -1000).OrderByDescending(a => a.Temperature).First().Temperature : -1000;
+            T_Min = list.Where(a => a.Temperature != -1000).Count() > 0 ? list.Where(a => a.Temperature != -1000).OrderBy(a => a.Temperature).First().Temperature : -1000;
             // Truncated toward zero to one decimal: 23.47 gives 23.4 and -5.06 gives -5.0.
-            double Taverage = list.Where(a => a.Temperature != -1000).Count() > 0 ? Math.Truncate(list.Where(a => a.Temperature != -1000).Average(a => a.Temperature) * 10) / 10 : -1000;
-            T_Average = Taverage;
+            T_Average = list.Where(a => a.Temperature != -1000).Count() > 0 ? Math.Truncate(list.Where(a => a.Temperature != -1000).Average(a => a.Temperature) * 10) / 10 : -1000;
             // An MKT already set, for example by an earlier Generate call, is kept.
             if (MKT == -1000)
                 MKT = CalcMKT(list);
 
             // The Humidity getter already returns -1000 outside 0..100, so such readings drop out
             // here too.
-            double Hmax = list.Where(a => a.Humidity != -1000).Count() > 0 ? list.Where(a => a.Humidity != -1000).OrderByDescending(a => a.Humidity).First().Humidity : -1000;
-            H_Max = Hmax;
-            double Hmin = list.Where(a => a.Humidity != -1000).Count() > 0 ? list.Where(a => a.Humidity != -1000).OrderBy(a => a.Humidity).First().Humidity : -1000;
-            H_Min = Hmin;
-            double Haverage = list.Where(a => a.Humidity != -1000).Count() > 0 ? Math.Truncate(list.Where(a => a.Humidity != -1000).Average(a => a.Humidity) * 10) / 10 : -1000;
-            H_Average = Haverage;
+            H_Max = list.Where(a => a.Humidity != -1000).Count() > 0 ? list.Where(a => a.Humidity != -1000).OrderByDescending(a => a.Humidity).First().Humidity : -1000;
+            H_Min = list.Where(a => a.Humidity != -1000).Count() > 0 ? list.Where(a => a.Humidity != -1000).OrderBy(a => a.Humidity).First().Humidity : -1000;
+            H_Average = list.Where(a => a.Humidity != -1000).Count() > 0 ? Math.Truncate(list.Where(a => a.Humidity != -1000).Average(a => a.Humidity) * 10) / 10 : -1000;
             Datas = list;
 
             //判断报警
@@ -429,7 +423,7 @@ namespace TempManage.Model
                 double fMonitorT;
                 for (int i = 0; i < templist.Count; i++)
                 {
-                    fMonitorT = (double)(templist[i].Temperature * 10 + 2731);
+                    fMonitorT = templist[i].Temperature * 10 + 2731;
                     fMonitorT = -(10000.0 * 10 / fMonitorT);
                     fMonitorT = Math.Exp(fMonitorT);
                     t += fMonitorT;
@@ -463,8 +457,8 @@ namespace TempManage.Model
         public static double CalcMKT_TS(List<TerminalData> list)
         {
             int QUOT_MKT5 = 10000;//MKT计算公式时的常数
-            double d = 0;
-            double c = 0;
+            double expSum = 0;
+            double count = 0;
 
             List<TerminalData> tempList;
             double mktTempDouble = 0;
@@ -475,20 +469,19 @@ namespace TempManage.Model
 
                 foreach (var mkttemp in tempList)
                 {
-                    d = d + Math.Exp(-1 * QUOT_MKT5 / (1 * ((double)(mkttemp.Temperature + 27310) / 100)));
-                    c++;
+                    expSum = expSum + Math.Exp(-1 * QUOT_MKT5 / (1 * ((mkttemp.Temperature + 27310) / 100)));
+                    count++;
                 }
-                if (c == 0)
+                if (count == 0)
                     return -1000;
-                double v = Math.Log(d / c);
+                double v = Math.Log(expSum / count);
                 mktTempDouble = (QUOT_MKT5 / (-1 * v) - 273.1) * 100;
                 // Math.Round defaults to rounding half to even, unlike the truncation in CalcMKT.
                 mktTempDouble = Math.Round(mktTempDouble, 1);
 
             }
             catch { }
-            double result = mktTempDouble;
-            return result;
+            return mktTempDouble;
         }
 
 
@@ -529,10 +522,8 @@ namespace TempManage.Model
         /// <returns></returns>
         public string GetTemperatureUnit()
         {
-            var sstyle = this.TemperatureUnit;
-
             // Any value other than 1 gives Celsius.
-            if (sstyle == 1)
+            if (this.TemperatureUnit == 1)
                 return "℉";
             else
                 return "℃";

@@ -28,7 +28,7 @@ namespace TempManage.Model
             {
                 // The raw value is kept, but anything outside 0..100 reads as -1000: a stored
                 // 101.5 reads -1000, and so does the -1000 default.
-                if (_Humidity < 0 || Convert.ToDouble(_Humidity) > 100)
+                if (_Humidity < 0 || _Humidity > 100)
                     return -1000;
                 else
                     return _Humidity;

@@ -84,19 +84,19 @@ namespace TempManage.Utils
             if (hexString.Length % 2 != 0)
                 return null;
 
-            byte[] EPC = new byte[hexString.Length / 2];
+            byte[] bytes = new byte[hexString.Length / 2];
 
             for (int i = 0; i < hexString.Length / 2; i++)
             {
                 string byteValue = hexString.Substring(i * 2, 2);
 
                 if (Regex.IsMatch(byteValue, "[A-F0-9]{2}"))
-                    EPC[i] = Convert.ToByte(byteValue, 16);
+                    bytes[i] = Convert.ToByte(byteValue, 16);
                 else
                     return null;
             }
 
-            return EPC;
+            return bytes;
 
         }
 

@@ -30,8 +30,8 @@ namespace TempManage.Utils
             // Each address separated by ';' gets its own message and send, so one bad address does
             // not stop the rest, and the return value counts them one by one. Empty entries, as
             // after a trailing ';', are skipped.
-            Array arr = toEmail.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-            for (int i = 0; i < arr.Length; i++)
+            string[] recipients = toEmail.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i < recipients.Length; i++)
             {
                 // The SSL path uses System.Web.Mail and passes its settings as CDO configuration
                 // fields. The plain path uses System.Net.Mail with SSL switched off.
@@ -44,7 +44,7 @@ namespace TempManage.Utils
                     mailc.BodyEncoding = System.Text.Encoding.UTF8; //邮件内容编码
                     mailc.Priority = System.Web.Mail.MailPriority.Normal;//邮件优先级              
                     mailc.From = fromEmail;//邮件发送者
-                    mailc.To = arr.GetValue(i).ToString();//收件者 
+                    mailc.To = recipients[i];//收件者 
                     if (filesUrl != null)
                     {
                         foreach (string file in filesUrl)
@@ -73,7 +73,7 @@ namespace TempManage.Utils
                     }
                     catch (Exception e)
                     {
-                        errMsg = errMsg + arr.GetValue(i).ToString() + ":" + e.Message;
+                        errMsg = errMsg + recipients[i] + ":" + e.Message;
                     }
                 }
                 else
@@ -94,32 +94,32 @@ namespace TempManage.Utils
                     //超时时间
                     client.Timeout = 30000;
 
-                    System.Net.Mail.MailMessage msgs = new System.Net.Mail.MailMessage(
-                      fromEmail, arr.GetValue(i).ToString());//创建一MailMessage对象
-                    msgs.Subject = subject;//邮件标题
-                    msgs.Body = contents;
-                    msgs.BodyEncoding = System.Text.Encoding.UTF8;
-                    msgs.IsBodyHtml = true;
-                    msgs.Priority = System.Net.Mail.MailPriority.High;
+                    System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage(
+                      fromEmail, recipients[i]);//创建一MailMessage对象
+                    message.Subject = subject;//邮件标题
+                    message.Body = contents;
+                    message.BodyEncoding = System.Text.Encoding.UTF8;
+                    message.IsBodyHtml = true;
+                    message.Priority = System.Net.Mail.MailPriority.High;
                     if (filesUrl!=null)
                     {
                         foreach (string file in filesUrl)
-                            msgs.Attachments.Add(new System.Net.Mail.Attachment(file));/* 构造一个附件对象 */
+                            message.Attachments.Add(new System.Net.Mail.Attachment(file));/* 构造一个附件对象 */
                     }
                     try
                     {
-                        client.Send(msgs);
+                        client.Send(message);
                         SuccessNumber++;
                     }
                     catch(Exception e)
                     {
-                        errMsg = errMsg+arr.GetValue(i).ToString()+":"+e.Message;
+                        errMsg = errMsg+recipients[i]+":"+e.Message;
                     }
                     finally
                     {
                         // Releases the attachment files and the connection.
-                        msgs.Attachments.Dispose();
-                        msgs.Dispose();
+                        message.Attachments.Dispose();
+                        message.Dispose();
                         client.Dispose();
                     }
                 }

@@ -70,19 +70,19 @@ namespace TempManage.Utils
                 {
                     // This flag stays true only when opening the connection throws. A file that
                     // opens is kept; one that fails is renamed aside.
-                    bool isCanConn = true;
+                    bool openFailed = true;
                     //检查能否连接
                     try
                     {
                         using (SQLiteConnection conn = new SQLiteConnection(GetConnectionString(databaseName)))
                         {
                             conn.Open();
-                            isCanConn = false;
+                            openFailed = false;
                         }
                     }
                     catch (Exception) { }
 
-                    if (isCanConn)
+                    if (openFailed)
                     {
                         //修改数据库名称
                         File.Move(file, FilePath + databaseName + "_" + Guid.NewGuid().ToString("N") + ".db");

@@ -34,8 +34,7 @@ namespace TempManage.Utils
             {
                 try
                 {
-                    DateTime dt = Convert.ToDateTime(obj);
-                    return dt;
+                    return Convert.ToDateTime(obj);
                 }
                 catch
                 {
