@@ -77,7 +77,7 @@ namespace TempManage
                 AlarmSetting asg = _AlarmSettingList[0];
                 if (asg.L_Enable)
                     ccbLT.IsChecked = true;
-                txtLT.Text = asg.L.ToString() ?? "";
+                txtLT.Text = asg.L.ToString();
                 cbbAlarmTypeLT.SelectedIndex = asg.L_AlarmType;
                 cbbLT_h.SelectedIndex = GetTime((int)asg.L_DelayTime)[0];
                 cbbLT_m.SelectedIndex = GetTime((int)asg.L_DelayTime)[1];
@@ -85,7 +85,7 @@ namespace TempManage
 
                 if (asg.H_Enable)
                     ccbHT.IsChecked = true;
-                txtHT.Text = asg.H.ToString() ?? "";
+                txtHT.Text = asg.H.ToString();
                 cbbAlarmTypeHT.SelectedIndex = asg.H_AlarmType;
                 cbbHT_h.SelectedIndex = GetTime((int)asg.H_DelayTime)[0];
                 cbbHT_m.SelectedIndex = GetTime((int)asg.H_DelayTime)[1];
@@ -99,7 +99,7 @@ namespace TempManage
                 AlarmSetting asg = _AlarmSettingList[1];
                 if (asg.L_Enable)
                     ccbLT2.IsChecked = true;
-                txtLT2.Text = asg.L.ToString() ?? "";
+                txtLT2.Text = asg.L.ToString();
                 cbbAlarmTypeLT2.SelectedIndex = asg.L_AlarmType;
                 cbbLT2_h.SelectedIndex = GetTime((int)asg.L_DelayTime)[0];
                 cbbLT2_m.SelectedIndex = GetTime((int)asg.L_DelayTime)[1];
@@ -107,7 +107,7 @@ namespace TempManage
 
                 if (asg.H_Enable)
                     ccbHT2.IsChecked = true;
-                txtHT2.Text = asg.H.ToString() ?? "";
+                txtHT2.Text = asg.H.ToString();
                 cbbAlarmTypeHT2.SelectedIndex = asg.H_AlarmType;
                 cbbHT2_h.SelectedIndex = GetTime((int)asg.H_DelayTime)[0];
                 cbbHT2_m.SelectedIndex = GetTime((int)asg.H_DelayTime)[1];
@@ -174,7 +174,7 @@ namespace TempManage
                     // Converts the picker values to seconds, for example 01:00:05 gives 3605. A
                     // value of 0 is accepted; 1 to 9 and anything above 65530 are rejected. The
                     // pickers can reach 99:59:59 (359999 s), so the upper bound is a real limit.
-                    int HT_DelayTime = Convert.ToInt32(Convert.ToInt32(cbbHT_h.Text) * 60 * 60 + Convert.ToInt32(cbbHT_m.Text) * 60 + Convert.ToInt32(cbbHT_s.Text));
+                    int HT_DelayTime = Convert.ToInt32(cbbHT_h.Text) * 60 * 60 + Convert.ToInt32(cbbHT_m.Text) * 60 + Convert.ToInt32(cbbHT_s.Text);
                     if (ccbHT.IsChecked == true)
                     {
                         if ((HT_DelayTime > 0 && HT_DelayTime < 10) || HT_DelayTime > 65530)
@@ -183,7 +183,7 @@ namespace TempManage
                             return false;
                         }
                     }
-                    int HT2_DelayTime = Convert.ToInt32(Convert.ToInt32(cbbHT2_h.Text) * 60 * 60 + Convert.ToInt32(cbbHT2_m.Text) * 60 + Convert.ToInt32(cbbHT2_s.Text));
+                    int HT2_DelayTime = Convert.ToInt32(cbbHT2_h.Text) * 60 * 60 + Convert.ToInt32(cbbHT2_m.Text) * 60 + Convert.ToInt32(cbbHT2_s.Text);
                     if (ccbHT2.IsChecked == true)
                     {
                         if ((HT2_DelayTime > 0 && HT2_DelayTime < 10) || HT2_DelayTime > 65530)
@@ -192,7 +192,7 @@ namespace TempManage
                             return false;
                         }
                     }
-                    int LT_DelayTime = Convert.ToInt32(Convert.ToInt32(cbbLT_h.Text) * 60 * 60 + Convert.ToInt32(cbbLT_m.Text) * 60 + Convert.ToInt32(cbbLT_s.Text));
+                    int LT_DelayTime = Convert.ToInt32(cbbLT_h.Text) * 60 * 60 + Convert.ToInt32(cbbLT_m.Text) * 60 + Convert.ToInt32(cbbLT_s.Text);
                     if (ccbLT.IsChecked == true)
                     {
                         if ((LT_DelayTime > 0 && LT_DelayTime < 10) || LT_DelayTime > 65530)
@@ -201,7 +201,7 @@ namespace TempManage
                             return false;
                         }
                     }
-                    int LT2_DelayTime = Convert.ToInt32(Convert.ToInt32(cbbLT2_h.Text) * 60 * 60 + Convert.ToInt32(cbbLT2_m.Text) * 60 + Convert.ToInt32(cbbLT2_s.Text));
+                    int LT2_DelayTime = Convert.ToInt32(cbbLT2_h.Text) * 60 * 60 + Convert.ToInt32(cbbLT2_m.Text) * 60 + Convert.ToInt32(cbbLT2_s.Text);
                     if (ccbLT2.IsChecked == true)
                     {
                         if ((LT2_DelayTime > 0 && LT2_DelayTime < 10) || LT2_DelayTime > 65530)
@@ -214,9 +214,9 @@ namespace TempManage
                     // Writes into the list passed to the constructor, so the caller sees the
                     // changes even if it ignores the dialog result. The limits are parsed before
                     // anything is written, so a box that does not parse leaves the list as it was.
-                    double L1 = Convert.ToDouble(txtLT.Text.ToString()), H1 = Convert.ToDouble(txtHT.Text.ToString());
-                    double L2 = _AlarmSettingList.Count > 1 ? Convert.ToDouble(txtLT2.Text.ToString()) : 0;
-                    double H2 = _AlarmSettingList.Count > 1 ? Convert.ToDouble(txtHT2.Text.ToString()) : 0;
+                    double L1 = Convert.ToDouble(txtLT.Text), H1 = Convert.ToDouble(txtHT.Text);
+                    double L2 = _AlarmSettingList.Count > 1 ? Convert.ToDouble(txtLT2.Text) : 0;
+                    double H2 = _AlarmSettingList.Count > 1 ? Convert.ToDouble(txtHT2.Text) : 0;
                     if (_AlarmSettingList.Count > 0)
                     {
                         AlarmSetting asg = _AlarmSettingList[0];
@@ -392,9 +392,9 @@ namespace TempManage
         /// Splits seconds into hours, minutes and seconds, folding days into hours. For example,
         /// 90061 gives {25, 1, 1}.
         /// </summary>
-        public int[] GetTime(int d)
+        public int[] GetTime(int seconds)
         {
-            TimeSpan span = TimeSpan.FromSeconds(d);
+            TimeSpan span = TimeSpan.FromSeconds(seconds);
             int[] time = new int[3];
             time[0] = span.Hours + span.Days * 24;
             time[1] = span.Minutes;
@@ -404,9 +404,9 @@ namespace TempManage
         /// <summary>
         /// Formats seconds as hh:mm:ss, for example 65530 gives "18:12:10".
         /// </summary>
-        public string GetTimeString(int d)
+        public string GetTimeString(int seconds)
         {
-            int[] time=GetTime(d);
+            int[] time=GetTime(seconds);
             return time[0].ToString().PadLeft(2,'0')+":"+time[1].ToString().PadLeft(2,'0')+":"+ time[2].ToString().PadLeft(2,'0');
         }
 

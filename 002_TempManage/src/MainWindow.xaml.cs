@@ -292,17 +292,17 @@ namespace TempManage
                 // 5.5 becomes "5.5", splits into "5" and "5", the fraction pads to "50", and 50 *
                 // 0.6 gives 30 minutes. For -3.5 the hours part is -3 and the minutes stay +30;
                 // the minute sign is aligned to the hour sign later, in the selection handlers.
-                string[] timeZones = System.TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalHours.ToString().Split('.');
-                if (timeZones.Length > 1)
+                string[] offsetParts = System.TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalHours.ToString().Split('.');
+                if (offsetParts.Length > 1)
                 {
-                    _TimeZone = Convert.ToInt32(timeZones[0]);
+                    _TimeZone = Convert.ToInt32(offsetParts[0]);
                     // The fraction is padded to two digits so it reads as hundredths of an hour
                     // before scaling to minutes. For example, "75" * 0.6 = 45 minutes.
-                    _TimeZone_Min = Convert.ToInt32(Convert.ToInt32(timeZones[1].PadRight(2, '0')) * 0.6);
+                    _TimeZone_Min = Convert.ToInt32(Convert.ToInt32(offsetParts[1].PadRight(2, '0')) * 0.6);
                 }
                 else
                 {
-                    _TimeZone = Convert.ToInt32(timeZones[0]);
+                    _TimeZone = Convert.ToInt32(offsetParts[0]);
                 }
                 // Items in the time-zone list carry an explicit "+" for positive offsets and read
                 // "UTC" for zero, so the selected value must be built the same way to match.
@@ -420,7 +420,7 @@ namespace TempManage
                         Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(AppServer.AppLanguage);
                         if (_AppServer.IsConnected)
                         {
-                            if (_AppServer._Report != null && _AppServer._Report.DType != 0)
+                            if (_AppServer._Report != null && _AppServer._Report.DType != DeviceType.Unknown)
                                 SetStatus(_AppServer.GetDeviceType(_AppServer._Report.DType) + " " + Properties.Resources.l_136);
                         }
                         else
@@ -1003,7 +1003,7 @@ namespace TempManage
                                 MessageBox.Show(Properties.Resources.l_291, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning);
                                 return null;
                             }
-                            if (TemperatureAlarmList[1].H_Enable && (Convert.ToDouble(txtHT.Text) >= Convert.ToDouble(TemperatureAlarmList[1].H) || Math.Abs(Convert.ToDouble(txtHT.Text) - TemperatureAlarmList[1].H) < 0.5))
+                            if (TemperatureAlarmList[1].H_Enable && (Convert.ToDouble(txtHT.Text) >= TemperatureAlarmList[1].H || Math.Abs(Convert.ToDouble(txtHT.Text) - TemperatureAlarmList[1].H) < 0.5))
                             {
                                 MessageBox.Show(Properties.Resources.l_292, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning);
                                 return null;
@@ -1277,8 +1277,8 @@ namespace TempManage
                 double LT = Convert.ToDouble(txtLT.Text);
                 double HT = Convert.ToDouble(txtHT.Text);
 
-                txtLT.Text = Convert.ToDouble(Math.Round((LT - 32) / 1.8, 1)).ToString();
-                txtHT.Text = Convert.ToDouble(Math.Round((HT - 32) / 1.8, 1)).ToString();
+                txtLT.Text = Math.Round((LT - 32) / 1.8, 1).ToString();
+                txtHT.Text = Math.Round((HT - 32) / 1.8, 1).ToString();
 
                 labTemperatureCalibration.Content = "[-5,5]℃";
                 labHT.Content = "[-30,60]℃";
@@ -1301,8 +1301,8 @@ namespace TempManage
                 double LT = Convert.ToDouble(txtLT.Text);
                 double HT = Convert.ToDouble(txtHT.Text);
 
-                txtLT.Text = Convert.ToDouble(Math.Round(LT * 1.8 + 32, 1)).ToString();
-                txtHT.Text = Convert.ToDouble(Math.Round(HT * 1.8 + 32, 1)).ToString();
+                txtLT.Text = Math.Round(LT * 1.8 + 32, 1).ToString();
+                txtHT.Text = Math.Round(HT * 1.8 + 32, 1).ToString();
 
                 labTemperatureCalibration.Content = "[-9,9]℉";
                 labHT.Content = "[-22,140]℉";
@@ -1505,8 +1505,7 @@ namespace TempManage
                     // the current time.
                     DeviceConfig config = (DeviceConfig)ConfigTempXmlConvert.Deserialize(streamReader);
                     streamReader.Close();
-                    string tempID = txtID.Text;
-                    config.ID = tempID;
+                    config.ID = txtID.Text;
                     config.DeviceDateTime = DateTimeUtil.GetTimestamp(DateTime.Now);
                     ShowConfig(config);
                     MessageBox.Show(Properties.Resources.l_170, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
@@ -1765,8 +1764,7 @@ namespace TempManage
                 dgReportData_Temperature.Header = Properties.Resources.l_258;
                 dgReportData_Humidity.Header = Properties.Resources.l_259;
 
-                List<TerminalData> datas = _Report.Datas;
-                dgReportData.ItemsSource = datas.Select(a => new
+                dgReportData.ItemsSource = _Report.Datas.Select(a => new
                 {
                     ID = a.ID,
                     Temperature = _Report.GetStringTemperature(a.Temperature),
@@ -1812,7 +1810,7 @@ namespace TempManage
             try
             {
                 string DeviceID = txtDataID.Text.Trim();
-                bool IsAlarm = (ccbDataAlarm.IsChecked == true ? true : false);
+                bool IsAlarm = ccbDataAlarm.IsChecked == true;
                 // The range is read from the pickers' text, so the fields updated by the radio
                 // buttons are overwritten here.
                 BeginTime = DateTimeUtil.GetTimestamp(Convert.ToDateTime(txtDataBeginTime.Text.Trim()));
@@ -2597,7 +2595,7 @@ namespace TempManage
                 {
                     //文件路径
                     string sourceFileName = System.IO.Directory.GetCurrentDirectory() + "\\DB\\TM.db";
-                    string outSaveFileName = saveFileDialog.FileName.ToString();
+                    string outSaveFileName = saveFileDialog.FileName;
                     if (System.IO.File.Exists(outSaveFileName)) System.IO.File.Delete(outSaveFileName);
                     System.IO.File.Copy(sourceFileName, outSaveFileName);
                     System.Windows.MessageBox.Show(Properties.Resources.l_207, Properties.Resources.l_146, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
@@ -2627,22 +2625,22 @@ namespace TempManage
                 if (openFileDialog.ShowDialog() == true)
                 {
                     //文件
-                    string outFileName = openFileDialog.FileName;
+                    string backupFileName = openFileDialog.FileName;
 
-                    string sourceFileName = System.IO.Directory.GetCurrentDirectory() + "\\DB\\TM.db";
+                    string dbFileName = System.IO.Directory.GetCurrentDirectory() + "\\DB\\TM.db";
                     if (!Directory.Exists(System.IO.Directory.GetCurrentDirectory() + "\\DB"))
                         Directory.CreateDirectory(System.IO.Directory.GetCurrentDirectory() + "\\DB");
                     // Pooled connections keep the current file open; they are closed so that it
                     // can be replaced and the next query opens the restored one.
                     System.Data.SQLite.SQLiteConnection.ClearAllPools();
-                    if (System.IO.File.Exists(sourceFileName))
+                    if (System.IO.File.Exists(dbFileName))
                     {
                         // The current database is kept as a copy with a time-stamp suffix before
                         // it is replaced.
-                        System.IO.File.Copy(sourceFileName, sourceFileName + "_backup_" + DateTime.Now.ToString("yyMMddHHmmss"));//先备份
-                        System.IO.File.Delete(sourceFileName);
+                        System.IO.File.Copy(dbFileName, dbFileName + "_backup_" + DateTime.Now.ToString("yyMMddHHmmss"));//先备份
+                        System.IO.File.Delete(dbFileName);
                     }
-                    System.IO.File.Copy(outFileName, sourceFileName);
+                    System.IO.File.Copy(backupFileName, dbFileName);
                     System.Windows.MessageBox.Show(Properties.Resources.l_210, Properties.Resources.l_146, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                     btnRestoreData.IsEnabled = true;
                     return;

@@ -1,4 +1,4 @@
-// TempManage output jobs (issue 6). Each test stores a recording through DataService as the
+// TempManage output jobs. Each test stores a recording through DataService as the
 // download does, runs the engine calls that the MainWindow handler makes, and reads back what
 // they produced. The SMTP and HTTP servers are small local fakes on 127.0.0.1.
 using System;

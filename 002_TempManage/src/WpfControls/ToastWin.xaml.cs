@@ -28,13 +28,13 @@ namespace TempManage.WpfControls
             {
                 ToastWin toast = new ToastWin();
                 toast.labMsg.Text = messgae;
-                System.Timers.Timer tt = new System.Timers.Timer(3 * 1000);
-                tt.Enabled = true; //是否执行System.Timers.Timer.Elapsed事件；
+                System.Timers.Timer closeTimer = new System.Timers.Timer(3 * 1000);
+                closeTimer.Enabled = true; //是否执行System.Timers.Timer.Elapsed事件；
                 // Fires once; the timer is released when it has.
-                tt.AutoReset = false;
-                tt.Elapsed += (sender, e) =>
+                closeTimer.AutoReset = false;
+                closeTimer.Elapsed += (sender, e) =>
                 {
-                    tt.Dispose();
+                    closeTimer.Dispose();
                     if (toast == null) return;
                     // Elapsed runs on a thread-pool thread, so the close is posted to the window's
                     // own dispatcher thread.
@@ -49,7 +49,7 @@ namespace TempManage.WpfControls
                         }
                     }));
                 };
-                tt.Start();
+                closeTimer.Start();
                 toast.Show();
             }
             catch (Exception ex)

@@ -202,7 +202,7 @@ namespace TempManage.WpfControls.Chart
 
                     // LH is plotted as given, not through GetTemperature, so on TempU08 its line
                     // position takes no unit conversion while its text does.
-                    lineLH.Y = (double)_Report.LH;
+                    lineLH.Y = _Report.LH;
                     lineLH.Type = LineAnnotationType.Horizontal;
                     lineLH.Color = OxyColor.FromRgb(0, 0, 255);
                     lineLH.LineStyle = LineStyle.Dash;
@@ -226,7 +226,7 @@ namespace TempManage.WpfControls.Chart
                         lineHH.YAxisKey = "RH";
                     }
 
-                    lineHH.Y = (double)_Report.HH;
+                    lineHH.Y = _Report.HH;
                     lineHH.Type = LineAnnotationType.Horizontal;
                     lineHH.Color = OxyColor.FromRgb(255, 0, 0);
                     lineHH.LineStyle = LineStyle.Dash;
